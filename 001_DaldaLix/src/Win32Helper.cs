@@ -32,6 +32,15 @@ namespace DaldaLix
         public const uint SRCPAINT = 0x00EE0086;
         public const uint WHITENESS = 0x00FF0062;
 
+        /// <summary>
+        /// The raster operation codes that SenseSlider passes to BitBlt, grouped under one name.
+        /// </summary>
+        public static class TernaryRasterOperations
+        {
+            public const uint SRCCOPY = Win32Helper.SRCCOPY;
+            public const uint BLACKNESS = Win32Helper.BLACKNESS;
+        }
+
         #region imports
         [DllImport("coredll.dll", SetLastError = true)]
         public static extern bool GradientFill(IntPtr hdc, TRIVERTEX[] pVertex, uint dwNumVertex, GRADIENT_RECT[] pMesh, uint dwNumMesh, uint dwMode);

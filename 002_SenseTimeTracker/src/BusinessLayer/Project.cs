@@ -180,7 +180,7 @@ namespace SenseTimeTracker.BusinessLayer
         /// copy is moved to that client; without one the SELECT reads the source row's own clientId
         /// column.
         /// </summary>
-        public static System.Guid Copy(System.Guid oldProjectId, System.Guid? clientId)
+        public static System.Guid Copy(System.Guid oldProjectId, System.Guid? clientId = null)
         {
             System.Guid projectId = Guid.NewGuid();
             // The "@" prefix turns the column name clientId into the parameter name, so the SQL

@@ -122,7 +122,7 @@ namespace SenseTimeTracker.Categories
                 {
                     // Warns and stops without asking, because the unknown category must stay in
                     // the table.
-                    SenseMessageBox.Show(Resources.DialogMessageCategoryRemoveWarning, Resources.DialogHeaderRemoveCategory, SenseMessageBoxButtons.Ok);
+                    SenseMessageBox.Show(Resources.DialogMessageCategoryRemoveWarning, Resources.DialogHeaderRemoveCategory, SenseMessageBoxButtons.OK);
                     return;
                 }
 

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 
 using StedySoft.SenseSDK;
 using StedySoft.SenseSDK.DrawingCE.SenseAPIs;
-using StedySoft.SenseSDK.Utilities;
 using SenseTimeTracker.Properties;
 using SenseTimeTracker.BusinessLayer;
 using System.Drawing;

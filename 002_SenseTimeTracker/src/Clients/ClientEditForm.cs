@@ -3,10 +3,8 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using StedySoft.SenseSDK;
-using StedySoft.SenseSDK.WindowsMobile.CoreDll;
-using StedySoft.SenseSDK.LayoutHelper;
 using StedySoft.SenseSDK.DrawingCE.SenseAPIs;
-using StedySoft.SenseSDK.SenseListControl;
+using static StedySoft.SenseSDK.SenseListControl;
 
 namespace SenseTimeTracker.Clients
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using StedySoft.SenseSDK.SenseListControl;
+using static StedySoft.SenseSDK.SenseListControl;
 
 namespace SenseTimeTracker.CommonSenseControls
 {

@@ -4,8 +4,7 @@ using System.Windows.Forms;
 
 using StedySoft.SenseSDK;
 using StedySoft.SenseSDK.DrawingCE.SenseAPIs;
-using StedySoft.SenseSDK.SenseListControl;
-using StedySoft.SenseSDK.WindowsMobile.CoreDll;
+using static StedySoft.SenseSDK.SenseListControl;
 using Microsoft.WindowsCE.Forms;
 
 namespace SenseTimeTracker.CommonSenseControls

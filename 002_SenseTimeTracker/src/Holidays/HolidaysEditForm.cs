@@ -6,7 +6,6 @@ namespace SenseTimeTracker.Holidays {
 	using SenseTimeTracker.Misc;
 	using SenseTimeTracker.Properties;
 
-	using StedySoft.SenseSDK.Keyboard;
 
 	/// <summary>
 	/// Summary description for HolidaysEditForm.

@@ -75,18 +75,19 @@ namespace SenseTimeTracker.Main
             ownedForm = form;
             Assembly assembly = Assembly.GetExecutingAssembly();
 
-            // The cast to MemoryStream and the resource lookup both depend on the file name; a
-            // name that is not embedded under SenseTimeTracker.Resources gives null here.
-            smallIconMemoryStream = (MemoryStream)
-                assembly.GetManifestResourceStream("SenseTimeTracker.Resources." + smallIconName);
+            // The resources are copied into memory streams, since the slider and the imaging
+            // factory read their buffers; a name that is not embedded under
+            // SenseTimeTracker.Resources throws here.
+            smallIconMemoryStream = new MemoryStream();
+            assembly.GetManifestResourceStream("SenseTimeTracker.Resources." + smallIconName).CopyTo(smallIconMemoryStream);
 
             largeIconImage = new Bitmap(assembly.GetManifestResourceStream("SenseTimeTracker.Resources." + largeIconName));
 
             // The large icon resource is opened a second time because the Bitmap above keeps the
             // first stream.
-            largeIconImagingImage = DaldaLix.Imaging.LoadImageFromStream(
-                (MemoryStream)assembly.GetManifestResourceStream("SenseTimeTracker.Resources." + largeIconName),
-                factory);
+            MemoryStream largeIconMemoryStream = new MemoryStream();
+            assembly.GetManifestResourceStream("SenseTimeTracker.Resources." + largeIconName).CopyTo(largeIconMemoryStream);
+            largeIconImagingImage = DaldaLix.Imaging.LoadImageFromStream(largeIconMemoryStream, factory);
             #endregion
         }
 

@@ -346,7 +346,7 @@ namespace SenseTimeTracker.Misc
       return tasks;
     }
 
-    public static Guid TaskCopy(Guid oldTaskId, Guid? projectId)
+    public static Guid TaskCopy(Guid oldTaskId, Guid? projectId = null)
     {
       var newTaskId = Guid.NewGuid();
 

@@ -6,11 +6,11 @@ namespace SenseTimeTracker.Misc {
 	/// <summary>
 	/// Summary description for EnumExtension.
 	/// </summary>
-	public class EnumExtension {
+	public static class EnumExtension {
 		/// <summary>
 		/// Maps every public static field (each enum member) to its display text.
 		/// </summary>
-		public static Dictionary<object, string> GetValues(System.Enum enumeration) {
+		public static Dictionary<object, string> GetValues(this System.Enum enumeration) {
 			return GetValues(enumeration.GetType());
 		}
 

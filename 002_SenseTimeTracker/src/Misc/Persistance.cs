@@ -3,7 +3,6 @@ using LansaVan.Misc;
 using SenseTimeTracker.BusinessLayer;
 using System.Xml.Serialization;
 using System.IO;
-using TimeTracker.Misc;
 using SenseTimeTracker.TimeCards;
 
 namespace SenseTimeTracker.Misc

@@ -1,7 +1,5 @@
 using System;
-using SenseTimeTracker.Forms;
 using StedySoft.SenseSDK;
-using TimeTracker.Misc;
 using SenseTimeTracker.Main;
 using SenseTimeTracker.Misc;
 using SenseTimeTracker.Properties;

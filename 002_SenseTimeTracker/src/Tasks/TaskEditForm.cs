@@ -304,9 +304,7 @@ namespace SenseTimeTracker.Tasks
                 }
                 else if (string.IsNullOrEmpty(task.Name))
                 {
-                    // This box offers OK and Cancel, so comparing the result with Retry never
-                    // matches and an empty name always closes with Cancel.
-                    if (SenseMessageBox.Show(Resources.DialogInvlidEmptyName, Resources.DialogHeaderInvalidInput, SenseMessageBoxButtons.OkCancel) == DialogResult.Retry)
+                    if (SenseMessageBox.Show(Resources.DialogInvlidEmptyName, Resources.DialogHeaderInvalidInput, SenseMessageBoxButtons.RetryCancel) == DialogResult.Retry)
                     {
                         e.Cancel = true;
                         return;

@@ -6,10 +6,8 @@ using SenseTimeTracker.Misc;
 
 using Microsoft.WindowsCE.Forms;
 using StedySoft.SenseSDK;
-using StedySoft.SenseSDK.WindowsMobile.CoreDll;
-using StedySoft.SenseSDK.LayoutHelper;
 using StedySoft.SenseSDK.DrawingCE.SenseAPIs;
-using StedySoft.SenseSDK.SenseListControl;
+using static StedySoft.SenseSDK.SenseListControl;
 
 using System.Data.SqlServerCe;
 

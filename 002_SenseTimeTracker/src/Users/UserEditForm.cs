@@ -278,7 +278,7 @@ namespace SenseTimeTracker.Users
                     message = Properties.Resources.DialogMessagePasswordMustNotBeEmpty;
 
                 if (!string.IsNullOrEmpty(message))
-                    SenseMessageBox.Show(message, Properties.Resources.DialogHeaderUserName, SenseMessageBoxButtons.Ok);
+                    SenseMessageBox.Show(message, Properties.Resources.DialogHeaderUserName, SenseMessageBoxButtons.OK);
 
                 return string.IsNullOrEmpty(message);
             }
