@@ -361,6 +361,10 @@ namespace SenseTimeTracker.Misc
         static Persistance Deserialize()
         {
             Persistance persistance;
+            // Creating a Persistance runs DatabaseManager's type initializer, which asks for
+            // Instance again while the outer call still reads the file; the nested call must
+            // leave serialization as the outer call set it.
+            bool outerPreventSerialization = preventSerialization;
             if (File.Exists(applicationPath + configFile))
             {
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(Persistance));
@@ -389,8 +393,8 @@ namespace SenseTimeTracker.Misc
             else
                 persistance = new Persistance();
 
-            // Always cleared, whichever path was taken.
-            preventSerialization = false;
+            // Restored, whichever path was taken.
+            preventSerialization = outerPreventSerialization;
             return persistance;
         }
 
