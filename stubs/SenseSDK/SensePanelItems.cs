@@ -258,7 +258,7 @@ namespace StedySoft.SenseSDK
         }
     }
 
-    /// <summary>A labelled text, edited in place in the list.</summary>
+    /// <summary>A labelled text, edited in place in the list; TextChanged tells of the user's edits.</summary>
     public class SensePanelTextboxItem : SensePanelBase
     {
         private string text = string.Empty;
@@ -283,14 +283,19 @@ namespace StedySoft.SenseSDK
             get { return text; }
             set
             {
-                value = value ?? string.Empty;
-                if (value == text)
-                    return;
-                text = value;
+                text = value ?? string.Empty;
                 Invalidate();
-                if (TextChanged != null)
-                    TextChanged(this, EventArgs.Empty);
             }
+        }
+
+        /// <summary>The user's edit in the list; it raises TextChanged when the text differs.</summary>
+        internal void Edit(string value)
+        {
+            if (value == text)
+                return;
+            Text = value;
+            if (TextChanged != null)
+                TextChanged(this, EventArgs.Empty);
         }
 
         protected override void Render(Graphics g, Rectangle r)

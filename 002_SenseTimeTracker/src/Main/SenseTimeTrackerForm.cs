@@ -462,8 +462,10 @@ namespace SenseTimeTracker.Main
             senseHeaderControl.Text = panel.Name;
             panel.Bind(senseListControl);
             // Each panel brings its own menu, so the previous one is removed before the new one is
-            // added; a panel with no menu leaves the right soft key empty.
-            this.Menu.MenuItems.Remove(menuItemMenu);
+            // added; a panel with no menu leaves the right soft key empty, and Mono's Remove
+            // throws for a menu that is no longer there.
+            if (this.Menu.MenuItems.Contains(menuItemMenu))
+                this.Menu.MenuItems.Remove(menuItemMenu);
             if (panel.Menu != null)
             {
                 menuItemMenu = panel.Menu;
