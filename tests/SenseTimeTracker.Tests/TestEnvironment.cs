@@ -72,6 +72,7 @@ namespace SenseTimeTracker.Tests
         private readonly Timer timer = new Timer { Interval = 50 };
         private readonly HashSet<Form> busy = new HashSet<Form>();
         private Form answered;
+        private Exception failure;
 
         public Dialogs(params Action<Form>[] answers)
         {
@@ -102,6 +103,12 @@ namespace SenseTimeTracker.Tests
                 {
                     answer(form);
                 }
+                catch (Exception e)
+                {
+                    // The test fails instead of waiting on a form that stays open.
+                    failure = failure ?? e;
+                    form.DialogResult = DialogResult.Cancel;
+                }
                 finally
                 {
                     busy.Remove(form);
@@ -113,6 +120,8 @@ namespace SenseTimeTracker.Tests
         {
             timer.Stop();
             timer.Dispose();
+            if (failure != null)
+                throw new XunitException("Answering a dialog failed: " + failure);
         }
 
         /// <summary>Presses the button of the box that gives this result.</summary>

@@ -135,13 +135,13 @@ namespace SenseTimeTracker.BusinessLayer
                     deleteCommand.Parameters.Add("categoryId", id);
 
                     // Remove time records before removing the parent task
-                    deleteCommand.CommandText = @"DELETE FROM TimeRecords WHERE taskId IN (SELECT taskId FROM Tasks WHERE Tasks.categoryId = @categoryId)";
+                    deleteCommand.CommandText = @"DELETE FROM TimeRecords WHERE taskId IN (SELECT taskId FROM Tasks WHERE Tasks.taskCategoryId = @categoryId)";
                     // Time records go first, then tasks, then the category, so no statement
                     // deletes a row that is still referenced by the next table.
                     deleteCommand.ExecuteNonQuery();
 
                     // Remove the tasks of the category
-                    deleteCommand.CommandText = @"DELETE FROM Tasks WHERE Tasks.categoryId = @categoryId";
+                    deleteCommand.CommandText = @"DELETE FROM Tasks WHERE Tasks.taskCategoryId = @categoryId";
                     deleteCommand.ExecuteNonQuery();
 
                     // Remove the category
