@@ -194,6 +194,13 @@ namespace SenseTimeTracker.Tests
             Mouse(list, "OnMouseUp", button, point);
         }
 
+        /// <summary>A key pressed on the list with the item in focus.</summary>
+        public static void Key(SenseListControl list, SenseListControl.ISenseListItem item, Keys key)
+        {
+            list.FocusedItem = item;
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { new KeyEventArgs(key) });
+        }
+
         /// <summary>Taps a text item and types into the editor that opens.</summary>
         public static void Type(SenseListControl list, SensePanelTextboxItem item, string text)
         {

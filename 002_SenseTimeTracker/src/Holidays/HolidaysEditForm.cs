@@ -109,6 +109,7 @@ namespace SenseTimeTracker.Holidays {
 				// Utilisation is limited to 0 to 100.
 				holidayUtilsationtItem.Maximum = 100;
 				holidayUtilsationtItem.Minimum = 0;		
+				holidayUtilsationtItem.OnValueChanged += holidayUtilsationtItem_OnValueChanged;
 			}
 				
 			senseListCtrl.AddItem(holidayItem);
@@ -172,7 +173,12 @@ namespace SenseTimeTracker.Holidays {
 		}
 		
 		private void holidayNameItem_TextChanged(object sender, EventArgs e) {
+			holiday.Name = holidayNameItem.Text;
 			holidayItem.PrimaryText = holidayNameItem.Text;
+		}
+
+		private void holidayUtilsationtItem_OnValueChanged(object Sender, int Value) {
+			holiday.Utilisation = Value;
 		}
 
 		#endregion
