@@ -69,6 +69,7 @@ namespace SenseTimeTracker.Tests
         {
             Project project = Data.Project(Data.Client());
             Task task = Data.Task(project, estimate: 5);
+            Persistance.Instance.FilterForTasks.DisplayFinishedTasks = false;
             SenseListControl list;
             var panel = Data.Bind(form => new TasksSliderPanel(form), out list);
 

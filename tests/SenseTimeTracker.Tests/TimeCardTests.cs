@@ -20,6 +20,7 @@ namespace SenseTimeTracker.Tests
         public void ANewCardStartsWhereTheDaysLastCardEndedAndIsCopiedEditedAndRemoved()
         {
             TestEnvironment.CurrentUser("cards");
+            Persistance.Instance.FilterForTimeCards.PeriodFilter = TimeCardsSliderPanel.PeriodFilter.ThisWeek;
             Task task = Data.Task(Data.Project(Data.Client()));
             Data.Card(task, DateTime.Now.Date.AddHours(8), 2.5);
             SenseListControl list;
