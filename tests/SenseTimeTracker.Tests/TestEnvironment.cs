@@ -39,7 +39,8 @@ namespace SenseTimeTracker.Tests
                 throw new InvalidOperationException("The tests run with HOME set by tests.runsettings, not " + home);
             if (Directory.Exists(Path.Combine(home, "SenseTimeTracker")))
                 Directory.Delete(Path.Combine(home, "SenseTimeTracker"), true);
-            File.Delete(Path.Combine(DatabaseManager.ApplicationPath, "TimeTracker.xml"));
+            // Beside the program, found without starting DatabaseManager, which reads the file.
+            File.Delete(Path.Combine(Path.GetDirectoryName(typeof(DatabaseManager).Assembly.Location), "TimeTracker.xml"));
         }
 
         public static void Ensure()

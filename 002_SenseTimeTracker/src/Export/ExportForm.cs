@@ -505,11 +505,11 @@ namespace SenseTimeTracker.Export
 
     private int CalenderWeek(DateTime date)
     {
-      // dateBegin is always a Monday here, so t lands on the Wednesday of that week. The week is
-      // counted by its midweek day.
-      DateTime t = date.AddDays( 3 - ( (int) date.DayOfWeek + 7 ) % 7 ).Date;
-      DateTime jan4 = new DateTime( date.Year, 1, 4 );
-      DateTime jan4ThisWeek = jan4.AddDays( 3 - ( jan4.Day + 7 ) % 7 ).Date;
+      // t is the Thursday of the week that starts on Monday, and the week belongs to t's year;
+      // week 1 is the one that holds 4 January, counted by its Thursday too.
+      DateTime t = date.AddDays( 3 - ( (int) date.DayOfWeek + 6 ) % 7 ).Date;
+      DateTime jan4 = new DateTime( t.Year, 1, 4 );
+      DateTime jan4ThisWeek = jan4.AddDays( 3 - ( (int) jan4.DayOfWeek + 6 ) % 7 ).Date;
       TimeSpan diff = t - jan4ThisWeek;
 
       // Adding 1.5 and flooring turns the whole-week distance into a 1-based week number.
