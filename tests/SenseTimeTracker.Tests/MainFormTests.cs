@@ -1,0 +1,220 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using DaldaLix;
+using SenseTimeTracker.BusinessLayer;
+using SenseTimeTracker.Main;
+using SenseTimeTracker.Misc;
+using SenseTimeTracker.Users;
+using StedySoft.SenseSDK;
+using Xunit;
+
+namespace SenseTimeTracker.Tests
+{
+    public class MainFormTests
+    {
+        public MainFormTests()
+        {
+            TestEnvironment.Ensure();
+        }
+
+        private static string Header(Form form)
+        {
+            Application.DoEvents();
+            return Gui.Controls<SenseHeaderControl>(form).Single().Text;
+        }
+
+        private static void Press(SenseSlider slider, string method, int x)
+        {
+            typeof(SenseSlider).GetMethod(method).Invoke(slider, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, 40, 0) });
+        }
+
+        [Fact]
+        public void TappingAndDraggingTheSliderSwitchesPanels()
+        {
+            TestEnvironment.CurrentUser();
+            using (var form = new SenseTimeTrackerForm())
+            {
+                form.ClientSize = new System.Drawing.Size(480, 700);
+                form.Show();
+                SenseSlider slider = Gui.Controls<SenseSlider>(form).Single();
+                Assert.Equal("Time cards", Header(form));
+
+                // 81 pixels an icon; the second icon is tapped.
+                Press(slider, "VirtualMouseDown", 120);
+                Press(slider, "VirtualMouseUp", 120);
+                Assert.Equal(1, slider.SelectedIndex);
+                Assert.Equal("Tasks", Header(form));
+                Assert.Equal(new[] { "TimeTracker", "Menu" }, form.Menu.MenuItems.Cast<MenuItem>().Select(item => item.Text));
+
+                // The selector is dragged to the far end: the options, which have no menu.
+                int selector = slider.SelectedIndex * (480 - 81) / 8 + 40;
+                Press(slider, "VirtualMouseDown", selector);
+                Press(slider, "VirtualMouseMove", selector + 200);
+                Press(slider, "VirtualMouseMove", 479);
+                Press(slider, "VirtualMouseUp", 479);
+                Assert.Equal(8, slider.SelectedIndex);
+                Assert.Equal("Options", Header(form));
+                Assert.Equal(new[] { "TimeTracker" }, form.Menu.MenuItems.Cast<MenuItem>().Select(item => item.Text));
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void ChoosingAnotherUserAsksForTheirPassword()
+        {
+            User first = TestEnvironment.CurrentUser("switch one");
+            User second = TestEnvironment.CurrentUser("switch two");
+            Data.Card(Data.Task(Data.Project(Data.Client())), DateTime.Now.Date.AddHours(7), 1, "second's card");
+            Persistance.Instance.UserId = first.Id;
+            Persistance.Instance.FilterForTimeCards.PeriodFilter = SenseTimeTracker.TimeCards.TimeCardsSliderPanel.PeriodFilter.ThisMonth;
+            using (var form = new SenseTimeTrackerForm())
+            {
+                form.Show();
+                SenseSlider slider = Gui.Controls<SenseSlider>(form).Single();
+                SenseListControl list = Gui.List(form);
+                slider.SelectedIndex = 6;
+                list.FocusedItem = Gui.Item<UserDisplayItem>(list, item => item.UserId == second.Id);
+
+                // A wrong password, then Cancel: the users panel stays.
+                using (new Dialogs(
+                    Dialogs.Fill(edit => Gui.Type(edit, Gui.TextItem(edit, "Password"), "wrong")),
+                    Dialogs.Press(DialogResult.OK),
+                    Dialogs.Fill(edit => { }, DialogResult.Cancel)))
+                    slider.SelectedIndex = 0;
+                Assert.Equal(6, slider.SelectedIndex);
+                Assert.Equal(first.Id, Persistance.Instance.UserId);
+
+                list.FocusedItem = Gui.Item<UserDisplayItem>(list, item => item.UserId == second.Id);
+                using (new Dialogs(Dialogs.Fill(edit => Gui.Type(edit, Gui.TextItem(edit, "Password"), "switch two"))))
+                    slider.SelectedIndex = 0;
+                Assert.Equal(second.Id, Persistance.Instance.UserId);
+                Assert.Equal(new[] { "second's card" }, Gui.Items<SenseTimeTracker.TimeCards.TimeCardDisplayItem>(list).Select(item => item.TimeCard.Description));
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void UsersAreMadeWithWorkingTimesEditedAndRemoved()
+        {
+            TestEnvironment.CurrentUser();
+            SenseListControl list;
+            var panel = Data.Bind(form => new UsersSliderPanel(form), out list);
+            string name = TestEnvironment.Unique("new user");
+
+            using (var dialogs = new Dialogs(
+                userForm =>
+                {
+                    SenseListControl edit = Gui.List(userForm);
+                    Gui.Type(edit, Gui.TextItem(edit, "Name"), name);
+                    Gui.Type(edit, Gui.TextItem(edit, "Password"), "pw");
+                    Gui.Type(edit, Gui.TextItem(edit, "Repeat password"), "pw");
+                    Gui.Tap(edit, Gui.Item<SensePanelMoreItem>(edit, item => true));
+                    Gui.Click(userForm.Menu.MenuItems[1], "New");
+                    Gui.Click(userForm.Menu.MenuItems[1], "New");
+                    Gui.Tap(edit, Gui.Items<SensePanelDateTimeItem>(edit).First());
+                },
+                form =>
+                {
+                    DateTimePicker[] pickers = Gui.Controls<DateTimePicker>(form).ToArray();
+                    pickers[0].Value = new DateTime(2027, 3, 1);
+                    pickers[1].Value = DateTime.Today.AddHours(6.5);
+                    Dialogs.Press(DialogResult.OK)(form);
+                },
+                form =>
+                {
+                    SenseListControl edit = Gui.List(form);
+                    edit.FocusedItem = Gui.Items<SensePanelDateTimeItem>(edit).Last();
+                    Gui.Click(form.Menu.MenuItems[1], "Remove");
+                    Gui.Click(form.Menu, "Back");
+                    form.DialogResult = DialogResult.OK;
+                }))
+            {
+                Gui.Click(panel.Menu, "New");
+                Assert.Equal(0, dialogs.Unanswered);
+            }
+
+            User user = User.Users.Single(u => u.Name == name);
+            Assert.Equal(Password.Encrypt("pw"), user.EncryptedPassword);
+            WorkingTime workingTime = WorkingTime.WorkingTimes.Single(w => w.PersonId == user.Id);
+            Assert.Equal(new DateTime(2027, 3, 1), workingTime.ValidFrom);
+            Assert.Equal(TimeSpan.FromHours(6.5), workingTime.DailyWorkingTime);
+
+            list.FocusedItem = Gui.Item<UserDisplayItem>(list, item => item.UserId == user.Id);
+            using (new Dialogs(Dialogs.Fill(edit => Gui.Type(edit, Gui.TextItem(edit, "Name"), name + " renamed"))))
+                Gui.Click(panel.Menu, "Edit");
+            Assert.Equal(name + " renamed", User.GetUser(user.Id).Name);
+            Assert.Equal(Password.Encrypt("pw"), User.GetUser(user.Id).EncryptedPassword);
+
+            list.FocusedItem = Gui.Item<UserDisplayItem>(list, item => item.UserId == user.Id);
+            using (new Dialogs(Dialogs.Press(DialogResult.Yes)))
+                Gui.Click(panel.Menu, "Remove");
+            Assert.Null(User.GetUser(user.Id));
+            Assert.DoesNotContain(WorkingTime.WorkingTimes, w => w.PersonId == user.Id);
+        }
+
+        [Fact]
+        public void AboutClosesOnATapAndUpdateComparesTheReleasePageWithTheProgram()
+        {
+            using (var about = new AboutForm())
+            {
+                about.Show();
+                typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(about, new object[] { EventArgs.Empty });
+                Assert.True(about.IsDisposed);
+            }
+
+            Assert.Equal("TimeTracker is up to date.", UpdateText("1.6"));
+            Assert.StartsWith("A new version is available\rVersion: 1.7", UpdateText("1.7"));
+            Assert.Equal("The release page could not be read.", UpdateText(null));
+        }
+
+        /// <summary>Opens the Update screen against a release page on loopback, used as the proxy.</summary>
+        private static string UpdateText(string release)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var server = new Thread(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                using (var reader = new StreamReader(client.GetStream()))
+                {
+                    while (!string.IsNullOrEmpty(reader.ReadLine()))
+                    {
+                    }
+                    string body = release == null ? "no releases here" :
+                        "<h2>Recommended Download</h2><div><a href=\"x\">SenseTimeTracker V" + release + " (release)</a></div>";
+                    byte[] response = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + body.Length + "\r\n\r\n" + body);
+                    client.GetStream().Write(response, 0, response.Length);
+                }
+            });
+            server.Start();
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            try
+            {
+                using (var update = new UpdateForm())
+                {
+                    FieldInfo text = typeof(UpdateForm).GetField("newVersionText", BindingFlags.Instance | BindingFlags.NonPublic);
+                    update.Show();
+                    DateTime timeout = DateTime.Now.AddSeconds(20);
+                    while ((string)text.GetValue(update) == "Checking for a new version..." && DateTime.Now < timeout)
+                        Application.DoEvents();
+                    update.Close();
+                    return (string)text.GetValue(update);
+                }
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+                server.Join(20000);
+                listener.Stop();
+            }
+        }
+    }
+}
