@@ -490,28 +490,14 @@ namespace StedySoft.SenseSDK
     }
 
     /// <summary>A check box with a text; a tap toggles it.</summary>
-    public class SensePanelCheckboxItem : SensePanelBase
+    public class SensePanelCheckboxItem : SensePanelItem
     {
         public delegate void StatusEventHandler(object Sender, ItemStatus Status);
 
         private ItemStatus status = ItemStatus.Off;
-        private string primaryText = string.Empty;
-        private string secondaryText = string.Empty;
 
         /// <summary>Raised when the user toggles the box.</summary>
         public event StatusEventHandler OnStatusChanged;
-
-        public string PrimaryText
-        {
-            get { return primaryText; }
-            set { primaryText = value; Invalidate(); }
-        }
-
-        public string SecondaryText
-        {
-            get { return secondaryText; }
-            set { secondaryText = value; Invalidate(); }
-        }
 
         public ItemStatus Status
         {
@@ -521,7 +507,7 @@ namespace StedySoft.SenseSDK
 
         protected override void Render(Graphics g, Rectangle r)
         {
-            DrawLabelAndValue(g, new Rectangle(r.Left, r.Top, r.Width - 32, r.Height), secondaryText, primaryText, 0);
+            DrawLabelAndValue(g, new Rectangle(r.Left, r.Top, r.Width - 32, r.Height), SecondaryText, PrimaryText, 0);
             var box = new Rectangle(r.Right - Margin - 20, r.Top + (r.Height - 20) / 2, 20, 20);
             g.FillRectangle(Brushes.White, box);
             g.DrawRectangle(enabledPen, box);
