@@ -22,7 +22,8 @@ namespace SenseTimeTracker.Tests
             TestEnvironment.CurrentUser("cards");
             Persistance.Instance.FilterForTimeCards.PeriodFilter = TimeCardsSliderPanel.PeriodFilter.ThisWeek;
             Task task = Data.Task(Data.Project(Data.Client()));
-            Data.Card(task, DateTime.Now.Date.AddHours(8), 2.5);
+            // Later in the day than the other tests' cards, which count too.
+            Data.Card(task, DateTime.Now.Date.AddHours(20), 2.5);
             SenseListControl list;
             var panel = Data.Bind(form => new TimeCardsSliderPanel(form), out list);
 
@@ -36,7 +37,7 @@ namespace SenseTimeTracker.Tests
                 Gui.Click(panel.Menu, "New");
 
             TimeCardDisplayItem second = Gui.Item<TimeCardDisplayItem>(list, item => item.TimeCard.Description == "second");
-            Assert.Equal(DateTime.Now.Date.AddHours(10.5), second.TimeCard.StartDateTime);
+            Assert.Equal(DateTime.Now.Date.AddHours(22.5), second.TimeCard.StartDateTime);
             Assert.Equal(task.Id, TimeCard.GetTimeCard(second.TimeCard.Id).Task);
 
             list.FocusedItem = second;
