@@ -17,7 +17,7 @@ namespace SenseTimeTracker.Tests
         }
 
         [Fact]
-        public void NewEditCopyAndDuplicateThroughTheClientsPanel()
+        public void ClientsAreMadeCopiedAndDuplicatedThroughTheirPanel()
         {
             SenseListControl list;
             var panel = Data.Bind(form => new ClientsSliderPanel(form), out list);
