@@ -62,6 +62,9 @@ namespace SenseTimeTracker.Tests
             string line = File.ReadAllLines(Path.Combine(Folder, weeks[0])).Single(l => l.StartsWith("P1,"));
             Assert.Equal("P1,T1,dev,2,\"monday\",,,1.5,\"wednesday\",,,,,,,,,", line);
             Assert.Equal(ExportForm.ExportType.TERP, Persistance.Instance.ExportType);
+
+            Export(ExportForm.ExportType.MyTime, ExportForm.ExportPeriod.Week, new DateTime(2027, 1, 6));
+            Assert.Contains("P1,T1,dev,2,\"monday\",,,1.5,\"wednesday\",,,,,,,,,", File.ReadAllLines(Path.Combine(Folder, "timecard - KW01 - Jan 04, 2027 - Jan 10, 2027.mytm")));
         }
 
         [Fact]

@@ -40,6 +40,16 @@ namespace SenseTimeTracker.Tests
                 Gui.Click(panel.Menu, "Duplicate");
             Project twin = Project.Projects.Single(p => p.Name == project.Name + " twin");
             Assert.Equal(task.Name, Task.GetTask(DatabaseManager.ProjectAllTasks(twin.Id).Single()).Name);
+
+            // The twin has a task, so its removal asks a second time before taking the task along.
+            list.FocusedItem = Gui.Item<ProjectDisplayItem>(list, item => item.Project.Id == twin.Id);
+            using (var dialogs = new Dialogs(Dialogs.Press(DialogResult.Yes), Dialogs.Press(DialogResult.Yes)))
+            {
+                Gui.Click(panel.Menu, "Remove");
+                Assert.Equal(0, dialogs.Unanswered);
+            }
+            Assert.Null(Project.GetProject(twin.Id));
+            Assert.Empty(DatabaseManager.ProjectAllTasks(twin.Id));
         }
 
         [Fact]
@@ -96,6 +106,11 @@ namespace SenseTimeTracker.Tests
             panel.Bind(list);
             Assert.DoesNotContain(Gui.Items<TaskDisplayItem>(list), item => item.Task.Id == copy.Id);
             Assert.Contains(Gui.Items<TaskDisplayItem>(list), item => item.Task.Id == task.Id);
+
+            list.FocusedItem = Gui.Item<TaskDisplayItem>(list, item => item.Task.Id == task.Id);
+            using (new Dialogs(Dialogs.Press(DialogResult.Yes)))
+                Gui.Click(panel.Menu, "Remove");
+            Assert.Null(Task.GetTask(task.Id));
         }
 
         [Fact]

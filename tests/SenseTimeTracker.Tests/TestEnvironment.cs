@@ -130,7 +130,8 @@ namespace SenseTimeTracker.Tests
         {
             return form =>
             {
-                Button button = Gui.Controls<Button>(form).FirstOrDefault(b => b.DialogResult == result);
+                // Mono's own MessageBox names its buttons without giving them a result.
+                Button button = Gui.Controls<Button>(form).FirstOrDefault(b => b.DialogResult == result || b.Text.Replace("&", string.Empty) == result.ToString());
                 if (button == null)
                     throw new XunitException("No " + result + " button on " + form.GetType().Name + " " + form.Text);
                 button.PerformClick();
