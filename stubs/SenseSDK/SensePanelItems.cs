@@ -327,7 +327,7 @@ namespace StedySoft.SenseSDK
                 this.value = value;
             }
 
-            public string Text
+            internal string Text
             {
                 get { return text; }
             }

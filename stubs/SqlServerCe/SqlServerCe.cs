@@ -29,7 +29,7 @@ namespace System.Data.SqlServerCe
         }
     }
 
-    public class SqlCeConnection : IDisposable
+    public class SqlCeConnection
     {
         private readonly string connectionString;
         private SqliteConnection connection;
@@ -105,11 +105,6 @@ namespace System.Data.SqlServerCe
                 return connection;
             }
         }
-
-        public void Dispose()
-        {
-            Close();
-        }
     }
 
     public class SqlCeTransaction
@@ -142,7 +137,7 @@ namespace System.Data.SqlServerCe
             Value = value;
         }
 
-        public string ParameterName
+        internal string ParameterName
         {
             get { return parameterName; }
         }
@@ -176,7 +171,7 @@ namespace System.Data.SqlServerCe
     /// Parameters are named with or without the leading @ and found again regardless of case, as
     /// SQL Server Compact does.
     /// </summary>
-    public class SqlCeParameterCollection : IEnumerable<SqlCeParameter>
+    public class SqlCeParameterCollection
     {
         private readonly List<SqlCeParameter> parameters = new List<SqlCeParameter>();
 
@@ -204,14 +199,9 @@ namespace System.Data.SqlServerCe
             }
         }
 
-        public IEnumerator<SqlCeParameter> GetEnumerator()
+        internal IEnumerable<SqlCeParameter> All
         {
-            return parameters.GetEnumerator();
-        }
-
-        Collections.IEnumerator Collections.IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
+            get { return parameters; }
         }
     }
 
@@ -219,15 +209,15 @@ namespace System.Data.SqlServerCe
     {
         private readonly SqlCeParameterCollection parameters = new SqlCeParameterCollection();
 
+        private readonly SqlCeConnection connection;
+
         public SqlCeCommand(string commandText, SqlCeConnection connection)
         {
             CommandText = commandText;
-            Connection = connection;
+            this.connection = connection;
         }
 
         public string CommandText { get; set; }
-
-        public SqlCeConnection Connection { get; set; }
 
         public SqlCeParameterCollection Parameters
         {
@@ -243,8 +233,8 @@ namespace System.Data.SqlServerCe
             string sql = SqlCeDialect.ToSqlite(CommandText);
             if (sql == null)
                 return null;
-            var command = new SqliteCommand(sql, Connection.Inner);
-            foreach (SqlCeParameter parameter in parameters)
+            var command = new SqliteCommand(sql, connection.Inner);
+            foreach (SqlCeParameter parameter in parameters.All)
                 command.Parameters.Add(new SqliteParameter(parameter.ParameterName, parameter.StoredValue));
             return command;
         }
@@ -311,7 +301,7 @@ namespace System.Data.SqlServerCe
             this.rows = rows;
         }
 
-        public int FieldCount
+        internal int FieldCount
         {
             get { return names.Count; }
         }
@@ -322,7 +312,7 @@ namespace System.Data.SqlServerCe
             return current < rows.Count;
         }
 
-        public object this[int ordinal]
+        internal object this[int ordinal]
         {
             get
             {

@@ -126,8 +126,8 @@ namespace SenseTimeTracker.Tests
             var combo = new SensePanelComboItem();
             Binder.BindCombobox(combo.Items, project.ClientId, project.Id, false, true);
 
-            Assert.Contains(combo.Items, item => item.Text == task.Name + " Berlin");
-            Assert.Contains(combo.Items, item => item.Text.StartsWith("plain") && !item.Text.Contains("Berlin"));
+            Assert.Contains(combo.Items, item => item.ToString() == task.Name + " Berlin");
+            Assert.Contains(combo.Items, item => item.ToString().StartsWith("plain") && !item.ToString().Contains("Berlin"));
         }
     }
 }
