@@ -510,17 +510,12 @@ namespace StedySoft.SenseSDK
             DrawLabelAndValue(g, new Rectangle(r.Left, r.Top, r.Width - 32, r.Height), SecondaryText, PrimaryText, 0);
             var box = new Rectangle(r.Right - Margin - 20, r.Top + (r.Height - 20) / 2, 20, 20);
             g.FillRectangle(Brushes.White, box);
-            g.DrawRectangle(enabledPen, box);
+            g.DrawRectangle(Enabled ? Pens.Black : Pens.Gray, box);
             if (status == ItemStatus.On)
             {
                 using (var pen = new Pen(Enabled ? Color.Black : Color.Gray, 3))
                     g.DrawLines(pen, new[] { new Point(box.Left + 4, box.Top + 10), new Point(box.Left + 8, box.Top + 15), new Point(box.Right - 4, box.Top + 4) });
             }
-        }
-
-        private Pen enabledPen
-        {
-            get { return Enabled ? Pens.Black : Pens.Gray; }
         }
 
         internal override void Activate(Point point)

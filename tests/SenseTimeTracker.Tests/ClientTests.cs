@@ -72,7 +72,7 @@ namespace SenseTimeTracker.Tests
             Assert.Null(Project.GetProject(project.Id));
             Assert.Null(Task.GetTask(task.Id));
             Assert.Null(TimeCard.GetTimeCard(card.Id));
-            Assert.Equal(0, DatabaseManager.DbConnection.State == System.Data.ConnectionState.Open ? 1 : 0);
+            Assert.Equal(System.Data.ConnectionState.Closed, DatabaseManager.DbConnection.State);
         }
     }
 }
