@@ -526,6 +526,15 @@ namespace DaldaLix
 			currentlyDrawing = false;
 		}
 
+		protected override void OnResize(EventArgs e)
+		{
+			// Docking changes the width after the icons were added, so the layout follows the size.
+			UpdateValues();
+			RecreateBuffers();
+			currentSliderPos = GetSliderPosForIndex(fSelectedIndex);
+			base.OnResize(e);
+		}
+
 		public void DrawIcon(Graphics target, int index, int left, int top, int width, int height)
 		{
 			if ((index >= 0) && (index < NoOfIcons))
@@ -691,9 +700,6 @@ namespace DaldaLix
 
 		void IDisposable.Dispose()
 		{
-			if (offScreenBitmap != null) offScreenBitmap.Dispose();
-			if (sliderSelectorBuffer != null) sliderSelectorBuffer.Dispose();
-			if (barBuffer != null) barBuffer.Dispose();
 			base.Dispose();
 		}
 		#endregion
@@ -711,6 +717,26 @@ namespace DaldaLix
 				{
 					components.Dispose();
 				}
+				// The buffers keep their HDCs for the control's whole life; they are released
+				// before the Graphics and bitmaps are disposed.
+				if (offscreenG != null)
+				{
+					if (offscreenHdc != IntPtr.Zero) offscreenG.ReleaseHdc(offscreenHdc);
+					offscreenG.Dispose();
+				}
+				if (barG != null)
+				{
+					if (barHdc != IntPtr.Zero) barG.ReleaseHdc(barHdc);
+					barG.Dispose();
+				}
+				if (sliderSelectorG != null)
+				{
+					if (sliderSelectorHdc != IntPtr.Zero) sliderSelectorG.ReleaseHdc(sliderSelectorHdc);
+					sliderSelectorG.Dispose();
+				}
+				if (offScreenBitmap != null) offScreenBitmap.Dispose();
+				if (sliderSelectorBuffer != null) sliderSelectorBuffer.Dispose();
+				if (barBuffer != null) barBuffer.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -832,6 +858,14 @@ namespace DaldaLix
 				}
 				currentlyDrawing = false;
 			}
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			// Disposing the form's controls comes here, not to IDisposable.Dispose below.
+			if (disposing)
+				((IDisposable)this).Dispose();
+			base.Dispose(disposing);
 		}
 
 		#region IDisposable Members
