@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using SenseTimeTracker.BusinessLayer;
 using SenseTimeTracker.Clients;
 using SenseTimeTracker.Misc;
+using SenseTimeTracker.Projects;
 using StedySoft.SenseSDK;
 using Xunit;
 
@@ -73,6 +74,38 @@ namespace SenseTimeTracker.Tests
             Assert.Null(Task.GetTask(task.Id));
             Assert.Null(TimeCard.GetTimeCard(card.Id));
             Assert.Equal(System.Data.ConnectionState.Closed, DatabaseManager.DbConnection.State);
+        }
+
+        [Fact]
+        public void RemovingTheClientThatFiltersNameSetsThemBackToAll()
+        {
+            Client client = Data.Client();
+            Project project = Data.Project(client);
+            Client other = Data.Client();
+            Persistance.Instance.FilterForProjects.ClientFilter = client.Id;
+            Persistance.Instance.FilterForTasks.ClientFilter = client.Id;
+            Persistance.Instance.FilterForTasks.ProjectFilter = project.Id;
+            SenseListControl list;
+            var panel = Data.Bind(form => new ClientsSliderPanel(form), out list);
+            list.FocusedItem = Gui.Item<ClientDisplayItem>(list, item => item.Client.Id == client.Id);
+            using (new Dialogs(Dialogs.Press(DialogResult.Yes), Dialogs.Press(DialogResult.Yes)))
+                Gui.Click(panel.Menu, "Remove");
+            Assert.Equal(DatabaseManager.AllClientsId, Persistance.Instance.FilterForProjects.ClientFilter);
+            Assert.Equal(DatabaseManager.AllClientsId, Persistance.Instance.FilterForTasks.ClientFilter);
+            Assert.Equal(DatabaseManager.AllProjectsId, Persistance.Instance.FilterForTasks.ProjectFilter);
+
+            // A new project starts on All, so a client is asked for before it is stored.
+            var projects = Data.Bind(form => new ProjectsSliderPanel(form), out list);
+            string name = TestEnvironment.Unique("after removal");
+            using (var dialogs = new Dialogs(
+                Dialogs.Fill(edit => Gui.Type(edit, Gui.TextItem(edit, "Name"), name)),
+                Dialogs.Press(DialogResult.Retry),
+                Dialogs.Fill(edit => Gui.Item<SensePanelComboItem>(edit, item => item.LabelText == "Client:").SelectedValue = other.Id)))
+            {
+                Gui.Click(projects.Menu, "New");
+                Assert.Equal(0, dialogs.Unanswered);
+            }
+            Assert.Equal(other.Id, Project.Projects.Single(p => p.Name == name).ClientId);
         }
     }
 }

@@ -37,12 +37,24 @@ namespace SenseTimeTracker.Tests
                 Gui.Type(edit, Gui.TextItem(edit, "Name"), "Company day");
                 Gui.Item<SensePanelComboItem>(edit, item => item.LabelText == "Type:").SelectedValue = Calendar.Holiday.HolidayType.DateRelated;
                 Gui.Item<SensePanelComboItem>(edit, item => item.LabelText == "Weekday:").SelectedValue = DayOfWeek.Friday;
+                Gui.Key(edit, Gui.Item<SensePanelNumericItem>(edit, item => item.PrimaryText == "Weeks after:"), Keys.Right);
                 Gui.Key(edit, Gui.Item<SensePanelNumericItem>(edit, item => item.PrimaryText == "Utilisation (%):"), Keys.Left);
             })))
                 Gui.Click(panel.Menu, "New");
             SensePanelCheckboxItem added = Gui.Item<SensePanelCheckboxItem>(list, item => item.PrimaryText == "Company day");
-            Assert.Equal(Calendar.Holiday.Date(0, 1, 1, DayOfWeek.Friday, 0, Calendar.Holiday.HolidayType.DateRelated).ToShortDateString(), added.SecondaryText);
+            Assert.Equal(Calendar.Holiday.Date(0, 1, 1, DayOfWeek.Friday, 1, Calendar.Holiday.HolidayType.DateRelated).ToShortDateString(), added.SecondaryText);
             Assert.Equal(99, Data.Count("SELECT utilisation FROM Holidays WHERE holidayId = @id", (Guid)added.Tag));
+
+            // Editing shows the stored count, and + counts on from it.
+            list.FocusedItem = added;
+            using (new Dialogs(Dialogs.Fill(edit =>
+            {
+                SensePanelNumericItem count = Gui.Item<SensePanelNumericItem>(edit, item => item.PrimaryText == "Weeks after:");
+                Assert.Equal(1, count.Value);
+                Gui.Key(edit, count, Keys.Right);
+            })))
+                Gui.Click(panel.Menu, "Edit");
+            Assert.Equal(2, Data.Count("SELECT count FROM Holidays WHERE holidayId = @id", (Guid)added.Tag));
 
             // A system holiday asks before it is changed, then before it is removed, twice.
             list.FocusedItem = Gui.Item<SensePanelCheckboxItem>(list, item => item.PrimaryText == "Boxing Day");

@@ -9,6 +9,7 @@ using System.Threading;
 using System.Windows.Forms;
 using DaldaLix;
 using SenseTimeTracker.BusinessLayer;
+using SenseTimeTracker.Holidays;
 using SenseTimeTracker.Main;
 using SenseTimeTracker.Misc;
 using SenseTimeTracker.Users;
@@ -41,9 +42,9 @@ namespace SenseTimeTracker.Tests
             TestEnvironment.CurrentUser();
             using (var form = new SenseTimeTrackerForm())
             {
-                form.ClientSize = new System.Drawing.Size(480, 700);
                 form.Show();
                 SenseSlider slider = Gui.Controls<SenseSlider>(form).Single();
+                Assert.Equal(240, slider.Width);
                 Assert.Equal("Time cards", Header(form));
 
                 // 81 pixels an icon; the second icon is tapped.
@@ -54,14 +55,26 @@ namespace SenseTimeTracker.Tests
                 Assert.Equal(new[] { "TimeTracker", "Menu" }, form.Menu.MenuItems.Cast<MenuItem>().Select(item => item.Text));
 
                 // The selector is dragged to the far end: the options, which have no menu.
-                int selector = slider.SelectedIndex * (480 - 81) / 8 + 40;
+                int selector = slider.SelectedIndex * (240 - 81) / 8 + 40;
                 Press(slider, "VirtualMouseDown", selector);
-                Press(slider, "VirtualMouseMove", selector + 200);
-                Press(slider, "VirtualMouseMove", 479);
-                Press(slider, "VirtualMouseUp", 479);
+                Press(slider, "VirtualMouseMove", selector + 100);
+                Press(slider, "VirtualMouseMove", 239);
+                Press(slider, "VirtualMouseUp", 239);
                 Assert.Equal(8, slider.SelectedIndex);
                 Assert.Equal("Options", Header(form));
                 Assert.Equal(new[] { "TimeTracker" }, form.Menu.MenuItems.Cast<MenuItem>().Select(item => item.Text));
+
+                // The nine icons overflow the slider, so the bar has scrolled with the selector:
+                // on the users, x = 230 shows the holidays; at twice the width, with the bar
+                // scrolled less, the same x on the holidays shows the reports.
+                slider.SelectedIndex = 6;
+                Press(slider, "VirtualMouseDown", 230);
+                Press(slider, "VirtualMouseUp", 230);
+                Assert.Equal("Holidays", Header(form));
+                form.ClientSize = new System.Drawing.Size(480, form.ClientSize.Height);
+                Press(slider, "VirtualMouseDown", 230);
+                Press(slider, "VirtualMouseUp", 230);
+                Assert.Equal("Reports", Header(form));
                 form.Close();
             }
         }
@@ -157,6 +170,35 @@ namespace SenseTimeTracker.Tests
                 Gui.Click(panel.Menu, "Remove");
             Assert.Null(User.GetUser(user.Id));
             Assert.DoesNotContain(WorkingTime.WorkingTimes, w => w.PersonId == user.Id);
+        }
+
+        [Fact]
+        public void RemovingAUserWhoOwnsHolidaysAndTasksRemovesThemWithTheUser()
+        {
+            User owner = TestEnvironment.CurrentUser(TestEnvironment.Unique("owner"));
+            SenseListControl list;
+            Data.Bind(form => new HolidaysSliderPanel(form), out list).Menu.MenuItems.Cast<MenuItem>().Single(item => item.Text == "Reset to").MenuItems.Cast<MenuItem>().Single(item => item.Text == "Berlin").PerformClick();
+            Task task = Data.Task(Data.Project(Data.Client()));
+            Data.Card(task, DateTime.Today.AddHours(8), 1);
+            TestEnvironment.CurrentUser();
+            Data.Card(task, DateTime.Today.AddHours(10), 1);
+            var panel = Data.Bind(form => new UsersSliderPanel(form), out list);
+
+            list.FocusedItem = Gui.Item<UserDisplayItem>(list, item => item.UserId == owner.Id);
+            using (new Dialogs(Dialogs.Press(DialogResult.Yes), Dialogs.Press(DialogResult.No)))
+                Gui.Click(panel.Menu, "Remove");
+            Assert.NotNull(User.GetUser(owner.Id));
+
+            list.FocusedItem = Gui.Item<UserDisplayItem>(list, item => item.UserId == owner.Id);
+            using (var dialogs = new Dialogs(Dialogs.Press(DialogResult.Yes), Dialogs.Press(DialogResult.Yes)))
+            {
+                Gui.Click(panel.Menu, "Remove");
+                Assert.Equal(0, dialogs.Unanswered);
+            }
+            foreach (string table in new[] { "Persons", "Tasks", "TimeRecords", "Holidays", "WorkingTime" })
+                Assert.Equal(0, Data.Count("SELECT COUNT(*) FROM " + table + " WHERE personId = @id", owner.Id));
+            Assert.Equal(0, Data.Count("SELECT COUNT(*) FROM TimeRecords WHERE taskId = @id", task.Id));
+            Assert.Equal(System.Data.ConnectionState.Closed, DatabaseManager.DbConnection.State);
         }
 
         [Fact]

@@ -210,6 +210,24 @@ namespace SenseTimeTracker.BusinessLayer
                 // Closes the connection on every path, including when the user answers No.
                 DatabaseManager.DbConnection.Close();
             }
+
+            // Filters that name the removed client, or a project removed with it, go back to All.
+            if (GetClient(clientId) == null)
+            {
+                if (Persistance.Instance.FilterForProjects.ClientFilter == clientId)
+                {
+                    Persistance.Instance.FilterForProjects.ClientFilter = DatabaseManager.AllClientsId;
+                }
+                if (Persistance.Instance.FilterForTasks.ClientFilter == clientId)
+                {
+                    Persistance.Instance.FilterForTasks.ClientFilter = DatabaseManager.AllClientsId;
+                }
+                if (Project.GetProject(Persistance.Instance.FilterForTasks.ProjectFilter) == null)
+                {
+                    Persistance.Instance.FilterForTasks.ProjectFilter = DatabaseManager.AllProjectsId;
+                }
+                Persistance.Instance.Serialize();
+            }
         }
     }
 }

@@ -173,6 +173,13 @@ namespace SenseTimeTracker.BusinessLayer
             }
 
             Misc.DatabaseManager.DbConnection.Close();
+
+            // A tasks filter that names the removed project goes back to All.
+            if (Misc.Persistance.Instance.FilterForTasks.ProjectFilter == id && GetProject(id) == null)
+            {
+                Misc.Persistance.Instance.FilterForTasks.ProjectFilter = Misc.DatabaseManager.AllProjectsId;
+                Misc.Persistance.Instance.Serialize();
+            }
         }
 
         /// <summary>

@@ -183,11 +183,18 @@ namespace SenseTimeTracker.BusinessLayer
             }
             catch
             {
-                // A failed delete is taken to mean time records still point at the person. On Yes
-                // those records go first, then the person; on No the person row stays.
+                // A failed delete is taken to mean rows still point at the person. On Yes the
+                // person's time cards, tasks (with the cards booked on them) and holidays go first,
+                // then the person; on No the person row stays.
                 if (SenseMessageBox.Show(Properties.Resources.DialogMessageRemoveAllTasksAndCards, Properties.Resources.DialogHeaderRemoveUser, StedySoft.SenseSDK.SenseMessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
                     command.CommandText = "DELETE FROM TimeRecords WHERE personId = @personId";
+                    command.ExecuteNonQuery();
+                    command.CommandText = "DELETE FROM TimeRecords WHERE taskId IN (SELECT taskId FROM Tasks WHERE personId = @personId)";
+                    command.ExecuteNonQuery();
+                    command.CommandText = "DELETE FROM Tasks WHERE personId = @personId";
+                    command.ExecuteNonQuery();
+                    command.CommandText = "DELETE FROM Holidays WHERE personId = @personId";
                     command.ExecuteNonQuery();
 
                     command.CommandText = "DELETE FROM Persons WHERE personId=@personId";
@@ -195,8 +202,10 @@ namespace SenseTimeTracker.BusinessLayer
                     command.ExecuteNonQuery();
                 }
             }
-
-            DatabaseManager.DbConnection.Close();
+            finally
+            {
+                DatabaseManager.DbConnection.Close();
+            }
         }
 
         /// <summary>

@@ -210,8 +210,7 @@ namespace SenseTimeTracker.Holidays {
 			holidayDateItem.DateTime = holiday.Date(0);
 			holidayWeekdayItem.SelectedValue = holiday.DayOfWeek;
 		
-			// Count is not bound, so the numeric item starts at its default rather than
-			// holiday.Count.
+			holidayCountItem.Value = holiday.Count;
 			holidayUtilsationtItem.Value = (int)holiday.Utilisation;
 		}
 
