@@ -36,12 +36,11 @@ namespace DaldaLix
         {
             IntPtr hdc = gr.GetHdc();
 
-            // 0xff makes both colours fully opaque. The bool result of the inner call is dropped,
-            // so this overload always returns true.
-            Fill(hdc, rc, startColor, endColor, 0xff, fillDir);
+            // 0xff makes both colours fully opaque. The inner call's result is handed on.
+            bool result = Fill(hdc, rc, startColor, endColor, 0xff, fillDir);
 
             gr.ReleaseHdc(hdc);
-            return true;
+            return result;
         }
 
         /// <summary>

@@ -258,10 +258,10 @@ namespace DaldaLix
 			{
 				fImgList.RemoveAt(index);
 				UpdateValues();
-				// If the selected icon was removed, selection moves to the one before it; removing
-				// index 0 yields -1.
-				if (fSelectedIndex == index)
-					SetSelectedIndex(index - 1);
+				// If the selected icon was removed, selection moves to the one before it, or stays on
+				// the first; a selection after the removed icon moves down with its icon.
+				if (fSelectedIndex > index || (fSelectedIndex == index && index > 0))
+					SetSelectedIndex(fSelectedIndex - 1);
 				currentSliderPos = GetSliderPosForIndex(fSelectedIndex);
 				RecreateBuffers();
 				this.Invalidate();
@@ -445,7 +445,7 @@ namespace DaldaLix
 			// While dragging, the icon shown in the selector follows the hovered slot, rounded to
 			// the nearest one; otherwise it shows the committed selection.
 			if (isSliding)
-				img = fImgList[GetIndexForSliderPos(currentSliderPos + (maxSliderPos / (NoOfIcons - 1) / 2))];
+				img = fImgList[GetIndexForSliderPos(currentSliderPos + (maxSliderPos / Math.Max(NoOfIcons - 1, 1) / 2))];
 			else
 				img = fImgList[fSelectedIndex];
 			Imaging.DrawIImage(target, img, sLeft + fIconSpacing / 2, (this.Height / 2 - fIconHeight / 2), fIconWidth, fIconHeight);
@@ -501,7 +501,7 @@ namespace DaldaLix
 			GradientFill.Fill(offscreenHdc, new Rectangle(0, 0, this.Width, 12), this.BackColor, this.BackColor, 0xFF, GradientFill.FillDirection.TopToBottom);
 			// Draw only the movable portion of the slider at the correct position
 			// Due to special cases like (MaxIconBarOffset == 0), we cannot directly blit the iconBar buffer to offscreen
-			Win32Helper.BitBlt(offscreenHdc, 0, topSpacing, this.Width, this.Height - topSpacing, barHdc, currentSliderPos * maxIconBarOffset / maxSliderPos, 0, Win32Helper.TernaryRasterOperations.SRCCOPY);
+			Win32Helper.BitBlt(offscreenHdc, 0, topSpacing, this.Width, this.Height - topSpacing, barHdc, (maxSliderPos == 0 ? 0 : currentSliderPos * maxIconBarOffset / maxSliderPos), 0, Win32Helper.TernaryRasterOperations.SRCCOPY);
 			if (fImgList.Count > 0)
 				DrawSelector(offscreenHdc, currentSliderPos);
 			IntPtr targetHdc = g.GetHdc();
@@ -600,7 +600,7 @@ namespace DaldaLix
 			{
 				// Half a slot, maxSliderPos / (NoOfIcons - 1) / 2, is added so the hovered index
 				// changes at the midpoint between icons rather than at each icon's left edge.
-				int iOldIndex = GetIndexForSliderPos(currentSliderPos + (maxSliderPos / (NoOfIcons - 1) / 2));
+				int iOldIndex = GetIndexForSliderPos(currentSliderPos + (maxSliderPos / Math.Max(NoOfIcons - 1, 1) / 2));
 				int _sliderPos = e.X - touchDistance;
 				// Clamp so the selector never leaves 0..maxSliderPos; the bar offset and index
 				// mapping assume this range.
@@ -610,7 +610,7 @@ namespace DaldaLix
 					_sliderPos = 0;
 				currentSliderPos = _sliderPos;
 				
-				int iNewIndex =  GetIndexForSliderPos(currentSliderPos + (maxSliderPos / (NoOfIcons - 1) / 2));
+				int iNewIndex =  GetIndexForSliderPos(currentSliderPos + (maxSliderPos / Math.Max(NoOfIcons - 1, 1) / 2));
 				if (iOldIndex != iNewIndex)
 					RaiseOnSliding(iNewIndex);
 				this.Invalidate();
@@ -640,7 +640,7 @@ namespace DaldaLix
 				isSliding = false;
 				// Releasing snaps to the nearest icon using the same half-slot rounding as while
 				// dragging.
-				int oldSelectedIndex = GetIndexForSliderPos(currentSliderPos + (maxSliderPos / (NoOfIcons - 1) / 2));
+				int oldSelectedIndex = GetIndexForSliderPos(currentSliderPos + (maxSliderPos / Math.Max(NoOfIcons - 1, 1) / 2));
 				SetSelectedIndex(oldSelectedIndex);
 				RaiseStoppedSliding();
 			}
@@ -652,14 +652,18 @@ namespace DaldaLix
 		private int GetSliderPosForIndex(int index)
 		{
 			// Maps index 0..NoOfIcons-1 linearly onto 0..maxSliderPos; e.g. index 1 of 3 with
-			// maxSliderPos 162 gives 81. With one icon the divisor is zero and the float result is
-			// not a finite number.
+			// maxSliderPos 162 gives 81. A single icon sits at 0.
+			if (NoOfIcons < 2)
+				return 0;
 			return (int)( ((float)index / (float)(NoOfIcons - 1)) * (float)maxSliderPos);
 		}
 		private int GetIndexForSliderPos(int sliderPos)
 		{
 			// Inverse of GetSliderPosForIndex, truncating toward zero, so callers add half a slot
-			// first to round to the nearest icon. Out-of-range results become -1.
+			// first to round to the nearest icon. Out-of-range results become -1. A single icon
+			// is at every position, as the selector has no room to travel.
+			if (NoOfIcons == 1)
+				return 0;
 			int iconIndex = (int)( ((float)sliderPos / (float)maxSliderPos) * (NoOfIcons - 1));
 			if ((iconIndex >= NoOfIcons) || (iconIndex < 0))
 				iconIndex = -1;

@@ -16,6 +16,8 @@ namespace DaldaLix
 
         private const int NULL_BRUSH = 5;
 
+        private const int NLED_SETTINGS_INFO_ID = 2;
+
         public const uint BLACKNESS = 0x00000042;
         public const uint DSTINVERT = 0x00550009;
         public const uint MERGECOPY = 0x00C000CA;
@@ -78,10 +80,8 @@ namespace DaldaLix
 
         private static uint GetColorRef(Color value)
         {
-            // Packs the colour in red-low byte order, so 0x00BBGGRR for an opaque colour. The
-            // alpha byte is also shifted into the top byte, which means opaque colours carry 0xFF
-            // there.
-            return (uint)value.A << 24 | (uint)value.B << 16 | (uint)value.G << 8 | value.R;
+            // Packs the colour in red-low byte order, 0x00BBGGRR; a COLORREF's top byte stays zero.
+            return (uint)value.B << 16 | (uint)value.G << 8 | value.R;
         }
 
         #region rounded rectangle
@@ -95,6 +95,8 @@ namespace DaldaLix
             IntPtr pen = CreatePen(penStyle, (int)border.Width, GetColorRef(border.Color));
 
             IntPtr brush = IntPtr.Zero;
+            IntPtr oldPen = IntPtr.Zero;
+            IntPtr oldBrush = IntPtr.Zero;
             // A NULL_BRUSH stock object draws only the border. Color.Empty is compared by
             // equality, so a transparent colour that is not Empty still creates a solid brush.
             if (color == Color.Empty)
@@ -107,17 +109,23 @@ namespace DaldaLix
                 // Aligns the brush pattern with the rectangle's top-left corner and saves the
                 // previous origin so it can be put back in finally.
                 SetBrushOrgEx(hdc, rectangle.Left, rectangle.Top, ref oldOrigin);
-                SelectObject(hdc, pen);
-                // The objects previously selected into the device context are not restored. The
-                // created brush is also never deleted here, while the pen is.
-                SelectObject(hdc, brush);
+                // The objects previously selected into the device context are kept to be put back
+                // in finally, so the pen and a created brush can be deleted there.
+                oldPen = SelectObject(hdc, pen);
+                oldBrush = SelectObject(hdc, brush);
                 RoundRect(hdc, rectangle.Left, rectangle.Top, rectangle.Right, rectangle.Bottom, ellipseSize.Width, ellipseSize.Height);
             }
             finally
             {
                 SetBrushOrgEx(hdc, oldOrigin.X, oldOrigin.Y, ref oldOrigin);
-                // The pen is deleted while it may still be selected into the device context.
+                if (oldBrush != IntPtr.Zero)
+                    SelectObject(hdc, oldBrush);
+                if (oldPen != IntPtr.Zero)
+                    SelectObject(hdc, oldPen);
                 DeleteObject(pen);
+                // The stock NULL_BRUSH is not deleted.
+                if (color != Color.Empty)
+                    DeleteObject(brush);
                 graphics.ReleaseHdc(hdc);
             }
         }
@@ -182,9 +190,9 @@ namespace DaldaLix
             NLED_SETTINGS_INFO info = new NLED_SETTINGS_INFO();
             info.LedNum = 1;
             info.OffOnBlink = state ? 1 : 0;
-            // Drives notification device 1 on or off through NLedSetDevice. The return value is
-            // ignored.
-            NLedSetDevice(1, ref info);
+            // Drives notification device 1 on or off through NLedSetDevice, passing the settings
+            // info id. The return value is ignored.
+            NLedSetDevice(NLED_SETTINGS_INFO_ID, ref info);
         }
 
         private static void VibrateThreadRun()

@@ -217,6 +217,15 @@ namespace System.Data.SqlServerCe
             this.connection = connection;
         }
 
+        /// <summary>
+        /// SQLite runs every command of the connection inside the transaction that it began, so
+        /// the transaction needs no more than naming here.
+        /// </summary>
+        public SqlCeCommand(string commandText, SqlCeConnection connection, SqlCeTransaction transaction)
+            : this(commandText, connection)
+        {
+        }
+
         public string CommandText { get; set; }
 
         public SqlCeParameterCollection Parameters

@@ -59,6 +59,8 @@ namespace SenseTimeTracker.Tests
             Calendar.ResetHolidays();
             estimation = Calendar.Estimation(new DateTime(2029, 12, 17), new DateTime(2030, 1, 1));
             Assert.Equal(5 * 8 + 4 + 0 + 0 + 6 + 6 + 3, estimation.Values.Sum());
+            // A start with a time of day counts the same holidays.
+            Assert.Equal(estimation.Values.Sum(), Calendar.Estimation(new DateTime(2029, 12, 17, 9, 0, 0), new DateTime(2030, 1, 1)).Values.Sum());
             Calendar.ResetHolidays();
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using SenseTimeTracker.BusinessLayer;
 using SenseTimeTracker.Misc;
 using Xunit;
@@ -40,7 +41,22 @@ namespace SenseTimeTracker.Tests
         [Fact]
         public void AnOldDatabaseIsUpgradedWithItsData()
         {
-            // A copy of the program whose settings name a database as version 1.0.0 left it.
+            Assert.Equal("1.6.0;Old task;7;True;False;False;" + DatabaseManager.UnknownTaskCategoryId + ";Old project", Upgrade("T9", ReadUpgradedTask));
+
+            // A task without a number stops the upgrade at 1.1.0, and the connection is closed
+            // for the program's later use.
+            Assert.Equal("1.1.0;Closed;1", Upgrade("", ReadStoppedUpgrade));
+
+            // Versions compare with null, and a copy keeps the components that are not stored.
+            Assert.True(new Version(1, 1, 0) != null);
+            Assert.False(new Version(1, 1, 0).Equals((Version)null));
+            Assert.Equal(1, new Version(1, 1, 0).CompareTo((object)null));
+            Assert.Equal(new Version(1, 1, 0), (Version)new Version(1, 1, 0).Clone());
+        }
+
+        /// <summary>Reads the result of starting a copy of the program on a database as version 1.0.0 left it.</summary>
+        private static string Upgrade(string taskNumber, CrossAppDomainDelegate read)
+        {
             string folder = Path.Combine(Path.GetTempPath(), "sensetimetracker-upgrade-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             foreach (string file in Directory.GetFiles(Path.GetDirectoryName(typeof(DatabaseManager).Assembly.Location)))
@@ -62,7 +78,7 @@ namespace SenseTimeTracker.Tests
                 "INSERT INTO Clients (clientId, clientName, clientType) VALUES ('1b0b8f7e-5a3c-4a4e-9d55-3f0e8a1c2b11', 'Old client', '')",
                 "INSERT INTO Projects (projectId, clientId, projectName, projectNumber, projectType) VALUES ('2b0b8f7e-5a3c-4a4e-9d55-3f0e8a1c2b11', '1b0b8f7e-5a3c-4a4e-9d55-3f0e8a1c2b11', 'Old project', 'P9', '')",
                 "INSERT INTO Persons (personId, personName, personPassword) VALUES ('3b0b8f7e-5a3c-4a4e-9d55-3f0e8a1c2b11', 'old user', '')",
-                "INSERT INTO Tasks (taskId, taskName, taskNumber, taskType, taskEstimate, taskCompleted, projectId, personId) VALUES ('" + OldTask + "', 'Old task', 'T9', 'dev', 7, 1, '2b0b8f7e-5a3c-4a4e-9d55-3f0e8a1c2b11', '3b0b8f7e-5a3c-4a4e-9d55-3f0e8a1c2b11')",
+                "INSERT INTO Tasks (taskId, taskName, taskNumber, taskType, taskEstimate, taskCompleted, projectId, personId) VALUES ('" + OldTask + "', 'Old task', '" + taskNumber + "', 'dev', 7, 1, '2b0b8f7e-5a3c-4a4e-9d55-3f0e8a1c2b11', '3b0b8f7e-5a3c-4a4e-9d55-3f0e8a1c2b11')",
             })
                 new SqlCeCommand(sql, connection).ExecuteNonQuery();
             connection.Close();
@@ -71,12 +87,13 @@ namespace SenseTimeTracker.Tests
             AppDomain program = AppDomain.CreateDomain("upgrade", null, new AppDomainSetup { ApplicationBase = folder });
             try
             {
-                program.DoCallBack(ReadUpgradedTask);
-                Assert.Equal("1.6.0;Old task;7;True;False;False;" + DatabaseManager.UnknownTaskCategoryId + ";Old project", program.GetData("task"));
+                program.DoCallBack(read);
+                return (string)program.GetData("task");
             }
             finally
             {
-                AppDomain.Unload(program);
+                // The copy's domain stays loaded: under Mono, unloading a domain that showed a box
+                // shuts GDI+ down for the whole process.
                 Directory.Delete(folder, true);
             }
         }
@@ -86,6 +103,16 @@ namespace SenseTimeTracker.Tests
             Task task = Task.GetTask(OldTask);
             AppDomain.CurrentDomain.SetData("task", string.Join(";", DatabaseManager.CurrentVersion, task.Name, task.EstimatedTime, task.Completed,
                 task.LockCompleted, task.TerpExportLocation, task.Category, DatabaseManager.ProjectName(task.Project)));
+        }
+
+        private static void ReadStoppedUpgrade()
+        {
+            using (new Dialogs(Dialogs.Press(DialogResult.OK)))
+            {
+                System.Data.ConnectionState state = DatabaseManager.DbConnection.State;
+                AppDomain.CurrentDomain.SetData("task", string.Join(";", DatabaseManager.CurrentVersion, state,
+                    Data.Count("SELECT COUNT(*) FROM Tasks WHERE taskId = @id", OldTask)));
+            }
         }
     }
 }

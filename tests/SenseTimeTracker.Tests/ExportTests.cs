@@ -39,7 +39,7 @@ namespace SenseTimeTracker.Tests
         [Fact]
         public void TheWeekOrMonthOfTheDateIsExportedIntoThePersonalFolder()
         {
-            Task task = Data.Task(Data.Project(Data.Client("Export client")));
+            Task task = Data.Task(Data.Project(Data.Client("Export, client")));
             Data.Card(task, new DateTime(2027, 1, 4, 9, 0, 0), 2, "monday");
             Data.Card(task, new DateTime(2027, 1, 6, 9, 0, 0), 1.5, "wednesday");
             Data.Card(task, new DateTime(2027, 1, 12, 9, 0, 0), 1, "next week");
@@ -53,7 +53,8 @@ namespace SenseTimeTracker.Tests
             Export(ExportForm.ExportType.CSV, ExportForm.ExportPeriod.Month, new DateTime(2027, 1, 20));
             string[] csv = File.ReadAllLines(Path.Combine(Folder, "timecard - Jan 01, 2027 - Jan 31, 2027.csv"));
             Assert.Equal(4, csv.Length);
-            Assert.StartsWith("Export client", csv[1]);
+            Assert.StartsWith("\"Export, client", csv[1]);
+            Assert.Equal(",type,", csv[1].Substring(csv[1].IndexOf("\",") + 1, 6));
 
             // TERP: one file a week, a line per task with two cells a day, Monday first.
             Export(ExportForm.ExportType.TERP, ExportForm.ExportPeriod.Month, new DateTime(2027, 1, 20));

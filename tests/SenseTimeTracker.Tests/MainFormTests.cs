@@ -75,6 +75,29 @@ namespace SenseTimeTracker.Tests
                 Press(slider, "VirtualMouseDown", 230);
                 Press(slider, "VirtualMouseUp", 230);
                 Assert.Equal("Reports", Header(form));
+
+                // Removing icons keeps the selection on an icon that is there, down to the last
+                // icon left, and the slider still draws.
+                slider.SelectedIndex = 8;
+                slider.RemoveIconAt(0);
+                Assert.Equal(7, slider.SelectedIndex);
+                slider.SelectedIndex = 0;
+                slider.RemoveIconAt(0);
+                Assert.Equal(0, slider.SelectedIndex);
+                using (var drawn = new System.Drawing.Bitmap(slider.Width, slider.Height))
+                using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(drawn))
+                {
+                    while (slider.NoOfIcons > 1)
+                    {
+                        slider.DrawSenseSliderToBuffer(graphics, 0, 0);
+                        slider.RemoveIconAt(slider.NoOfIcons - 1);
+                    }
+                    slider.DrawSenseSliderToBuffer(graphics, 0, 0);
+                }
+                Press(slider, "VirtualMouseDown", 40);
+                Press(slider, "VirtualMouseMove", 100);
+                Press(slider, "VirtualMouseUp", 100);
+                Assert.Equal(0, slider.SelectedIndex);
                 form.Close();
             }
         }
@@ -164,6 +187,13 @@ namespace SenseTimeTracker.Tests
                 Gui.Click(panel.Menu, "Edit");
             Assert.Equal(name + " renamed", User.GetUser(user.Id).Name);
             Assert.Equal(Password.Encrypt("pw"), User.GetUser(user.Id).EncryptedPassword);
+
+            // With the explanation focused, Yes removes nobody.
+            int users = User.Users.Count;
+            list.FocusedItem = Gui.Item<SensePanelDividerItem>(list, item => true);
+            using (new Dialogs(Dialogs.Press(DialogResult.Yes)))
+                Gui.Click(panel.Menu, "Remove");
+            Assert.Equal(users, User.Users.Count);
 
             list.FocusedItem = Gui.Item<UserDisplayItem>(list, item => item.UserId == user.Id);
             using (new Dialogs(Dialogs.Press(DialogResult.Yes)))

@@ -28,6 +28,12 @@ namespace SenseTimeTracker.Tests
             SenseListControl list;
             var panel = Data.Bind(form => new ProjectsSliderPanel(form), out list);
 
+            // With the explanation focused, Copy copies nothing.
+            int projects = Project.Projects.Count;
+            list.FocusedItem = Gui.Item<SensePanelDividerItem>(list, item => true);
+            Gui.Click(panel.Menu, "Copy");
+            Assert.Equal(projects, Project.Projects.Count);
+
             list.FocusedItem = Gui.Item<ProjectDisplayItem>(list, item => item.Project.Id == project.Id);
             using (new Dialogs(Dialogs.Fill(edit => Gui.Type(edit, Gui.TextItem(edit, "Name"), project.Name + " copy"))))
                 Gui.Click(panel.Menu, "Copy");

@@ -30,18 +30,21 @@ namespace SenseTimeTracker.Tests
             Task task = Data.Task(Data.Project(Data.Client()));
             Data.Card(task, new DateTime(2025, 1, 6, 9, 0, 0), 100);
             Data.Card(task, new DateTime(2025, 2, 3, 9, 0, 0), 150);
+            Data.Card(task, new DateTime(2026, 2, 2, 9, 0, 0), 10);
 
             SenseListControl list;
             Report(ReportType.Total, out list);
             SaldoReportDisplayItem[] months = Gui.Items<SaldoReportDisplayItem>(list).ToArray();
 
-            // Newest month first; January 2025 requires 23 days of 8 h, February 20.
-            Assert.Equal(new[] { new DateTime(2025, 2, 3, 9, 0, 0), new DateTime(2025, 1, 6, 9, 0, 0) }, months.Select(m => m.Date));
-            Assert.Equal(TimeSpan.FromHours(100), months[1].CategoryTotals[DatabaseManager.UnknownTaskCategoryId].CategoryTotal);
-            Assert.Equal(TimeSpan.FromHours(184), months[1].Required);
-            Assert.Equal(TimeSpan.FromHours(100 - 184), months[1].Saldo);
-            Assert.Equal(TimeSpan.FromHours(160), months[0].Required);
-            Assert.Equal(TimeSpan.FromHours(100 - 184 + 150 - 160), months[0].Saldo);
+            // Newest month first, February of each year on its own; January 2025 requires 23
+            // days of 8 h, February 20.
+            Assert.Equal(new[] { new DateTime(2026, 2, 2, 9, 0, 0), new DateTime(2025, 2, 3, 9, 0, 0), new DateTime(2025, 1, 6, 9, 0, 0) }, months.Select(m => m.Date));
+            Assert.Equal(TimeSpan.FromHours(100), months[2].CategoryTotals[DatabaseManager.UnknownTaskCategoryId].CategoryTotal);
+            Assert.Equal(TimeSpan.FromHours(184), months[2].Required);
+            Assert.Equal(TimeSpan.FromHours(100 - 184), months[2].Saldo);
+            Assert.Equal(TimeSpan.FromHours(160), months[1].Required);
+            Assert.Equal(TimeSpan.FromHours(100 - 184 + 150 - 160), months[1].Saldo);
+            Assert.Equal(TimeSpan.FromHours(10), months[0].CategoryTotals[DatabaseManager.UnknownTaskCategoryId].CategoryTotal);
         }
 
         [Fact]

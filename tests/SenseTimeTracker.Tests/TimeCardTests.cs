@@ -40,15 +40,31 @@ namespace SenseTimeTracker.Tests
             Assert.Equal(DateTime.Now.Date.AddHours(22.5), second.TimeCard.StartDateTime);
             Assert.Equal(task.Id, TimeCard.GetTimeCard(second.TimeCard.Id).Task);
 
+            // The copy's start is typed as 10:59, which snaps to the quarter below it.
             list.FocusedItem = second;
-            using (new Dialogs(Dialogs.Fill(edit => Gui.Type(edit, Gui.TextItem(edit, "Description"), "third"))))
+            using (new Dialogs(
+                Dialogs.Fill(edit =>
+                {
+                    Gui.Type(edit, Gui.TextItem(edit, "Description"), "third");
+                    Gui.Tap(edit, Gui.Item<SensePanelDateTimeItem>(edit, item => item.LabelText == "Start time:"));
+                }),
+                form =>
+                {
+                    Gui.Controls<DateTimePicker>(form).Last().Value = DateTime.Now.Date.AddHours(10).AddMinutes(59);
+                    Dialogs.Press(DialogResult.OK)(form);
+                }))
                 Gui.Click(panel.Menu, "Copy");
             Assert.Equal(new[] { "second", "third", "work" }, Gui.Items<TimeCardDisplayItem>(list).Select(item => item.TimeCard.Description).OrderBy(d => d));
+            Assert.Equal(DateTime.Now.Date.AddHours(10.75), Gui.Item<TimeCardDisplayItem>(list, item => item.TimeCard.Description == "third").TimeCard.StartDateTime);
 
             list.FocusedItem = Gui.Item<TimeCardDisplayItem>(list, item => item.TimeCard.Description == "third");
             using (new Dialogs(Dialogs.Press(DialogResult.Yes)))
                 Gui.Click(panel.Menu, "Remove");
             Assert.Equal(2, Gui.Items<TimeCardDisplayItem>(list).Count());
+
+            // A card whose task is gone is refused, and the connection is closed again.
+            Assert.ThrowsAny<Exception>(() => new TimeCard { Task = Guid.NewGuid(), StartDateTime = DateTime.Now, FinalDateTime = DateTime.Now }.Insert());
+            Assert.Equal(System.Data.ConnectionState.Closed, DatabaseManager.DbConnection.State);
         }
 
         [Fact]

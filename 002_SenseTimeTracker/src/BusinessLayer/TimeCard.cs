@@ -196,8 +196,11 @@ namespace SenseTimeTracker.BusinessLayer {
 			updateCmd.Parameters.Add("@timeRecordFinalTime", this.finalDateTime);
 
 			DatabaseManager.DbConnection.Open();
-			updateCmd.ExecuteNonQuery();
-			DatabaseManager.DbConnection.Close();
+			try {
+				updateCmd.ExecuteNonQuery();
+			} finally {
+				DatabaseManager.DbConnection.Close();
+			}
 		}
 		
 		public void Insert() {
@@ -213,8 +216,11 @@ namespace SenseTimeTracker.BusinessLayer {
 			insertCmd.Parameters.Add("@timeRecordFinalTime", this.finalDateTime);
 
 			DatabaseManager.DbConnection.Open();
+			try {
 			  insertCmd.ExecuteNonQuery();
-			DatabaseManager.DbConnection.Close();
+			} finally {
+				DatabaseManager.DbConnection.Close();
+			}
 		}
 
 		public static void Delete(Guid id) {

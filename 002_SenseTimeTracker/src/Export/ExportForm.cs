@@ -242,8 +242,8 @@ namespace SenseTimeTracker.Export
             if(details.Length != 0)
             {
               line.Append( "\"" );
-              line.Append( details );
-              line.Append( locationName );
+              line.Append( details.Replace( "\"", "\"\"" ) );
+              line.Append( locationName.Replace( "\"", "\"\"" ) );
               line.Append( "\"" );
               details.Length = 0;
             }
@@ -294,8 +294,8 @@ namespace SenseTimeTracker.Export
           if(details.Length != 0)
           {
             line.Append( "\"" );
-            line.Append( details );
-            line.Append( locationName );
+            line.Append( details.Replace( "\"", "\"\"" ) );
+            line.Append( locationName.Replace( "\"", "\"\"" ) );
             line.Append( "\"" );
             details.Length = 0;
           }
@@ -342,8 +342,8 @@ namespace SenseTimeTracker.Export
         if(details.Length != 0)
         {
           line.Append( "\"" );
-          line.Append( details );
-          line.Append( locationName );
+          line.Append( details.Replace( "\"", "\"\"" ) );
+          line.Append( locationName.Replace( "\"", "\"\"" ) );
           line.Append( "\"" );
           details.Length = 0;
         }
@@ -670,14 +670,23 @@ namespace SenseTimeTracker.Export
           {
             foreach(var timecard in task.TimeCards)
             {
-              writer.WriteLine( client.Name + "," + client.Type + "," + project.Name + "," + project.Number + "," + project.Type + "," + task.Name + "," + task.Number + "," + 
-                task.Type + "," + task.Location + "," + task.Estimate + "," + timecard.StartTime + "," + timecard.FinalTime + "," + timecard.Description + "," + timecard.Details );
+              writer.WriteLine( Csv( client.Name ) + "," + Csv( client.Type ) + "," + Csv( project.Name ) + "," + Csv( project.Number ) + "," + Csv( project.Type ) + "," + Csv( task.Name ) + "," + Csv( task.Number ) + "," + 
+                Csv( task.Type ) + "," + Csv( task.Location ) + "," + task.Estimate + "," + Csv( timecard.StartTime.ToString() ) + "," + Csv( timecard.FinalTime.ToString() ) + "," + Csv( timecard.Description ) + "," + Csv( timecard.Details ) );
             }
           }
         }
       }
 
       writer.Close();
+    }
+
+    /// <summary>
+    /// A field that holds a comma, a quote or a line break is quoted, its quotes doubled, so it
+    /// stays one cell.
+    /// </summary>
+    private static string Csv(string field)
+    {
+      return field.IndexOfAny( new[] { ',', '"', '\r', '\n' } ) < 0 ? field : "\"" + field.Replace( "\"", "\"\"" ) + "\"";
     }
   }
 }

@@ -385,12 +385,12 @@ namespace SenseTimeTracker.Holidays
                 {
                     // IsHoliday must run before the holidays lookup. It reloads the cache for this
                     // day's year, so a range that crosses New Year reads the right year's dates.
-                    if (IsHoliday(startDate))
+                    if (IsHoliday(startDate.Date))
                     {
                         // Utilisation is the percentage of the day taken off. With 8 h, 100 gives
-                        // 0 h, 50 gives 4 h and 0 gives the full 8 h. The lookup uses startDate as
-                        // given, so it matches a cache key only when startDate has no time part.
-                        result.Add(startDate.Date, dailyWorkingTime.TotalHours * (1 - holidays[startDate] / 100.0));
+                        // 0 h, 50 gives 4 h and 0 gives the full 8 h. The lookup uses the day's
+                        // date, as the cache keys have no time part.
+                        result.Add(startDate.Date, dailyWorkingTime.TotalHours * (1 - holidays[startDate.Date] / 100.0));
                     }
                     else
                     {

@@ -336,9 +336,8 @@ namespace SenseTimeTracker.Main
             int transparentPanelHeight = transparentPanel.Height;
             int iconWidth = 128;
             int iconHeight = 128;
-            // The name is read with hoverIndex before the clamp below, so an index past the end
-            // throws here before the clamped value is ever used.
-            string toDisplay = sliderPanels[hoverIndex].Name;
+            // The name is read with hoverIndex kept within the panels, as the icon below is.
+            string toDisplay = sliderPanels[Math.Min(hoverIndex, sliderPanels.Count - 1)].Name;
             Size toDisplaySize = e.Graphics.MeasureString(toDisplay, this.Font).ToSize();
             // topOffset is the height of the icon, a 10 pixel gap and one text line, so the pair
             // is centred vertically; e.g. with a 300 high panel and 16 pixel text, topOffset is

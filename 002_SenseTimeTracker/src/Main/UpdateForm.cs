@@ -113,10 +113,17 @@ namespace SenseTimeTracker.Main
                 newVersionText = Resources.CheckingNewVersionError;
             }
 
-            // Invoke blocks this worker thread until the UI thread has run Invalidate.
+            // Invoke blocks this worker thread until the UI thread has run Invalidate. A form that
+            // was closed before the answer came has nothing left to repaint.
             if (InvokeRequired)
             {
-                Invoke(updateForm);
+                try
+                {
+                    Invoke(updateForm);
+                }
+                catch (InvalidOperationException)
+                {
+                }
             }
             else
             {
@@ -173,7 +180,7 @@ namespace SenseTimeTracker.Main
 
                     BitBlt(bitmapHDC, 0, 0, bitmap.Width, bitmap.Height, formHDC, 0, rectangle.Bottom + (int)versionSize.Height + 20, 13369376);
                     // The DC came from GetDC and must be handed back once the copy is done.
-                    ReleaseDC(IntPtr.Zero, formHDC);
+                    ReleaseDC(this.Handle, formHDC);
 
                     g.ReleaseHdc(bitmapHDC);
                     g.Dispose();

@@ -138,10 +138,10 @@ namespace SenseTimeTracker.Misc
       if (version == new Version(1, 1, 0))
       {
         var transaction = databaseConnection.BeginTransaction();
-        new SqlCeCommand("ALTER TABLE Tasks ADD COLUMN taskLockCompleted bit", databaseConnection).ExecuteNonQuery();
-        new SqlCeCommand("UPDATE Tasks SET taskLockCompleted = 'false'", databaseConnection).ExecuteNonQuery();
-        new SqlCeCommand("CREATE TABLE TaskCategories (taskCategoryId uniqueidentifier PRIMARY KEY, taskCategoryName nvarchar(" + MaxCategoryNameLength + "), taskCategoryNumber nvarchar(" + MaxCategoryNumberLength + "), taskCategoryType nvarchar(" + MaxCategoryTypeLength + "), taskCategoryEstimate int, taskCategoryCompleted bit, taskCategoryLockCompleted bit)", databaseConnection).ExecuteNonQuery();
-        var getCommand = new SqlCeCommand("SELECT * FROM Tasks", databaseConnection);
+        new SqlCeCommand("ALTER TABLE Tasks ADD COLUMN taskLockCompleted bit", databaseConnection, transaction).ExecuteNonQuery();
+        new SqlCeCommand("UPDATE Tasks SET taskLockCompleted = 'false'", databaseConnection, transaction).ExecuteNonQuery();
+        new SqlCeCommand("CREATE TABLE TaskCategories (taskCategoryId uniqueidentifier PRIMARY KEY, taskCategoryName nvarchar(" + MaxCategoryNameLength + "), taskCategoryNumber nvarchar(" + MaxCategoryNumberLength + "), taskCategoryType nvarchar(" + MaxCategoryTypeLength + "), taskCategoryEstimate int, taskCategoryCompleted bit, taskCategoryLockCompleted bit)", databaseConnection, transaction).ExecuteNonQuery();
+        var getCommand = new SqlCeCommand("SELECT * FROM Tasks", databaseConnection, transaction);
         var getTasks = getCommand.ExecuteReader();
 
         while (getTasks.Read())
@@ -149,13 +149,15 @@ namespace SenseTimeTracker.Misc
           if (String.IsNullOrEmpty(getTasks["taskNumber"].ToString()))
           {
             MessageBox.Show("Task number must not be empty!\rUnable to update database.", "Database update", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+            getTasks.Dispose();
             transaction.Rollback();
+            DbConnection.Close();
             return;
           }
           var setCommand = new SqlCeCommand("INSERT INTO TaskCategories " +
                              "(taskCategoryId, taskCategoryName, taskCategoryNumber, taskCategoryType, taskCategoryEstimate, taskCategoryCompleted, taskCategoryLockCompleted) " +
                              "SELECT @taskCategoryId, @taskCategoryName, @taskCategoryNumber, @taskCategoryType, '0', 'false', 'false' " +
-                             "WHERE @taskCategoryNumber NOT IN (SELECT taskCategoryNumber FROM TaskCategories)", DbConnection);
+                             "WHERE @taskCategoryNumber NOT IN (SELECT taskCategoryNumber FROM TaskCategories)", DbConnection, transaction);
           setCommand.Parameters.Add("@taskCategoryId", Guid.NewGuid());
           setCommand.Parameters.Add("@taskCategoryName", getTasks["taskName"]);
           setCommand.Parameters.Add("@taskCategoryNumber", getTasks["taskNumber"]);

@@ -64,12 +64,14 @@ namespace SenseTimeTracker.Misc
                 // Revision is not stored, so a value read here always has Revision -1.
                 version = new Version((int) reader["major"], (int) reader["minor"], (int) reader["build"]);
             }
+            reader.Dispose();
+            cmd.Dispose();
             return version;
         }
         // Comparisons
         public static bool operator !=(Version v1, Version v2)
         {
-            return v1.version != v2.version;
+            return !(v1 == v2);
         }
 
         /// <summary>
@@ -87,6 +89,9 @@ namespace SenseTimeTracker.Misc
 
         public static bool operator ==(Version v1, Version v2)
         {
+            // Null equals only null, e.g. FromDb's result for an empty table.
+            if (ReferenceEquals(v1, null) || ReferenceEquals(v2, null))
+                return ReferenceEquals(v1, v2);
             return v1.version == v2.version;
         }
 
@@ -109,6 +114,7 @@ namespace SenseTimeTracker.Misc
             cmd.Parameters.Add("@minor", version.Minor);
             cmd.Parameters.Add("@build", version.Build);
             cmd.ExecuteNonQuery();
+            cmd.Dispose();
         }
 
         public void UpdateVersion(Version version)
@@ -143,13 +149,18 @@ namespace SenseTimeTracker.Misc
         //ICloneable
         public object Clone()
         {
-            return new Version(version.Major, version.Minor, version.Build, version.Revision);
+            // Parsed from the text, so undefined components (-1) stay undefined.
+            return new Version(version.ToString());
         }
 
         //IComparable
         public Int32 CompareTo(Object version)
         {
-            // An exact type match is required, so subclasses are rejected.
+            // Null sorts first. An exact type match is required, so subclasses are rejected.
+            if (ReferenceEquals(version, null))
+            {
+                return 1;
+            }
             if (version.GetType() != typeof(Version))
             {
                 throw new ArgumentException("version is not type of Version");
@@ -167,7 +178,7 @@ namespace SenseTimeTracker.Misc
         //IEquatable
         public Boolean Equals(Version other)
         {
-            return this.version.Equals(other.version);
+            return !ReferenceEquals(other, null) && this.version.Equals(other.version);
         }
     }
 }

@@ -175,8 +175,10 @@ namespace SenseTimeTracker.Projects
         /// <param name="duplicate">true for making duplicate project with tasks (otherwise make copy without tasks)</param>
         private void CopyAndEditProject(bool duplicate)
         {
-            // Assumes a project item has focus; with none, pdi is null and the next line throws.
+            // Only a focused project is copied; anything else does nothing.
             ProjectDisplayItem pdi = senseListControl.FocusedItem as ProjectDisplayItem;
+            if (pdi == null)
+                return;
             Guid sourceProjectId = pdi.Project.Id;
             // The copy is written to the database before the dialog opens, so EditProject can load
             // it by id.

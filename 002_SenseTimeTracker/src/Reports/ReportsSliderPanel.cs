@@ -255,7 +255,7 @@ namespace SenseTimeTracker.Reports
 
                 // The MinValue check catches the first row: MinValue's month is January, so a
                 // January first record would otherwise match and never open a bucket.
-                if (timeRecordStartTime.Month != currentMonth.Month || currentMonth == DateTime.MinValue)
+                if (timeRecordStartTime.Month != currentMonth.Month || timeRecordStartTime.Year != currentMonth.Year || currentMonth == DateTime.MinValue)
                 {
                     // The finished month is flushed before its bucket is replaced.
                     if (currentMonth != DateTime.MinValue)

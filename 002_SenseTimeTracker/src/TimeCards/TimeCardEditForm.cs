@@ -179,17 +179,10 @@ namespace SenseTimeTracker.TimeCards
                 case 1:
                     dateTimePicker.DateTime += TimeSpan.FromMinutes(14);
                     break;
-                // The 14-minute step back from xx:59 lands on xx:45, but the picker may have kept
-                // the hour when the minutes wrapped (10:00 down to 10:59), so an hour is also
-                // taken off to reach 9:45. The same hour is taken off from xx:59 even when the
-                // hour did change, which gives 8:45 rather than 9:45.
+                // The 14-minute step back from xx:59 lands on xx:45, the quarter below it, whether
+                // the hour changed with the step (10:00 down to 9:59) or the time was typed.
                 case 14:
                     dateTimePicker.DateTime -= TimeSpan.FromMinutes(14);
-                    if (dateTimePicker.DateTime.Minute == 45)
-                    {
-                        dateTimePicker.DateTime -= TimeSpan.FromHours(1);
-                    }
-
                     break;
                 // Any other remainder, such as a typed value, is rounded down: 10:37 becomes 10:30
                 // and 10:44 becomes 10:30.

@@ -101,8 +101,9 @@ namespace SenseTimeTracker.Users
             if (SenseMessageBox.Show(Resources.DialogDeleteQuestion, Resources.DialogHeaderRemoveUser, SenseMessageBoxButtons.YesNo) == DialogResult.Yes)
             {
                 UserDisplayItem udi = this.senseListControl.FocusedItem as UserDisplayItem;
-                // Unlike the edit handler, udi is not null-checked, so confirming with no focused
-                // user throws here.
+                // As in the edit handler, only a focused user is removed.
+                if (udi == null)
+                    return;
                 User.Delete(udi.UserId);
                 // Update viewed User list
                 Bind(senseListControl);

@@ -59,10 +59,7 @@ namespace TimeTracker.Controls.ColorPickerForm.Base {
 
 		public void Clear(int color) {
 			for(int i = 0; i < width * height; i++) {
-				int pos = i;
-				buffer[Offset + pos++] = 0;
-				buffer[Offset + pos++] = 0;
-				buffer[Offset + pos++] = 0;
+				this[i % width, i / width] = color;
 			}
 		}
 
@@ -71,6 +68,8 @@ namespace TimeTracker.Controls.ColorPickerForm.Base {
 		}
 
 		public Bitmap CreateBitmap() {
+			// The header was just written, so the file is read from its start.
+			stream.Position = 0;
 			return new Bitmap(stream);
 		}
 
