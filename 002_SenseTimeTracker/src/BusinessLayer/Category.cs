@@ -32,21 +32,26 @@ namespace SenseTimeTracker.BusinessLayer
 
                 if (closeConnection) DatabaseManager.DbConnection.Open();
 
-                using (var dataReader = selectCommand.ExecuteReader())
+                try
                 {
-                    while (dataReader.Read())
+                    using (var dataReader = selectCommand.ExecuteReader())
                     {
-                        var category = new Category
+                        while (dataReader.Read())
                         {
-                            Id = (Guid)dataReader[IdColumnName],
-                            Name = dataReader[NameColumnName].ToString()
-                        };
-                        categories.Add(category);
+                            var category = new Category
+                            {
+                                Id = (Guid)dataReader[IdColumnName],
+                                Name = dataReader[NameColumnName].ToString()
+                            };
+                            categories.Add(category);
+                        }
                     }
                 }
-
-                if (closeConnection)
-                    DatabaseManager.DbConnection.Close();
+                finally
+                {
+                    if (closeConnection)
+                        DatabaseManager.DbConnection.Close();
+                }
 
                 return categories;
             }
@@ -159,7 +164,7 @@ namespace SenseTimeTracker.BusinessLayer
 
         /// <summary>
         /// Expects Id to be set already; a duplicate Id makes the insert throw, and the connection
-        /// then stays open.
+        /// is closed again.
         /// </summary>
         public void Insert()
         {
@@ -170,9 +175,15 @@ namespace SenseTimeTracker.BusinessLayer
             insertCommand.Parameters.Add(NameColumnName, name);
 
             DatabaseManager.DbConnection.Open();
-            // ExecuteScalar is used for an INSERT; its return value is ignored.
-            insertCommand.ExecuteScalar();
-            DatabaseManager.DbConnection.Close();
+            try
+            {
+                // ExecuteScalar is used for an INSERT; its return value is ignored.
+                insertCommand.ExecuteScalar();
+            }
+            finally
+            {
+                DatabaseManager.DbConnection.Close();
+            }
         }
 
         internal void Update()
@@ -185,8 +196,14 @@ namespace SenseTimeTracker.BusinessLayer
             updateCommand.Parameters.Add(NameColumnName, name);
 
             DatabaseManager.DbConnection.Open();
-            updateCommand.ExecuteNonQuery();
-            DatabaseManager.DbConnection.Close();
+            try
+            {
+                updateCommand.ExecuteNonQuery();
+            }
+            finally
+            {
+                DatabaseManager.DbConnection.Close();
+            }
         }
     }
 }

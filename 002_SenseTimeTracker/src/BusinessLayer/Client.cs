@@ -90,17 +90,24 @@ namespace SenseTimeTracker.BusinessLayer
                 // caller's open connection stays open.
                 bool opened = DatabaseManager.DbConnection.State != System.Data.ConnectionState.Open;
                 if (opened) DatabaseManager.DbConnection.Open();
-                SqlCeDataReader reader = cmd.ExecuteReader();
-                while (reader.Read())
+                try
                 {
-                    clients.Add(new Client 
-                    { 
-                        Id = (System.Guid)reader[IdColumnName],
-                        Name = reader[NameColumnName].ToString(),
-                        Type = reader[TypeColumnName].ToString()
-                    });
+                    SqlCeDataReader reader = cmd.ExecuteReader();
+                    while (reader.Read())
+                    {
+                        clients.Add(new Client 
+                        { 
+                            Id = (System.Guid)reader[IdColumnName],
+                            Name = reader[NameColumnName].ToString(),
+                            Type = reader[TypeColumnName].ToString()
+                        });
+                    }
+                    reader.Dispose();
                 }
-                if (opened) DatabaseManager.DbConnection.Close();
+                finally
+                {
+                    if (opened) DatabaseManager.DbConnection.Close();
+                }
                 return clients;
             }
         }
@@ -118,20 +125,27 @@ namespace SenseTimeTracker.BusinessLayer
             cmd.Parameters.Add(IdColumnName, id);
             DatabaseManager.DbConnection.Open();
 
-            SqlCeDataReader reader = cmd.ExecuteReader();
-            Client client = null;
-            // Returns null when no row has the given id.
-            if (reader.Read())
+            try
             {
-                client = new Client
+                SqlCeDataReader reader = cmd.ExecuteReader();
+                Client client = null;
+                // Returns null when no row has the given id.
+                if (reader.Read())
                 {
-                    Id = id,
-                    Name = reader[NameColumnName].ToString(),
-                    Type = reader[TypeColumnName].ToString()
-                };
+                    client = new Client
+                    {
+                        Id = id,
+                        Name = reader[NameColumnName].ToString(),
+                        Type = reader[TypeColumnName].ToString()
+                    };
+                }
+                reader.Dispose();
+                return client;
             }
-            DatabaseManager.DbConnection.Close();
-            return client;
+            finally
+            {
+                DatabaseManager.DbConnection.Close();
+            }
         }
 
         /// <summary>
@@ -139,8 +153,8 @@ namespace SenseTimeTracker.BusinessLayer
         /// </summary>
         public void Insert()
         {
-            // Insert, Update and Delete open the shared connection unconditionally; a failure
-            // before Close leaves it open.
+            // Insert, Update and Delete open the shared connection unconditionally; Insert closes
+            // it again when the insert fails.
             string cmdString = "INSERT INTO " + TableName +
                 " (" + IdColumnName + ", " + NameColumnName + ", " + TypeColumnName +
                 ") VALUES (@" + IdColumnName + ", @" + NameColumnName + ", @" + TypeColumnName + ")";
@@ -149,8 +163,14 @@ namespace SenseTimeTracker.BusinessLayer
             cmd.Parameters.Add(NameColumnName, name);
             cmd.Parameters.Add(TypeColumnName, type);
             DatabaseManager.DbConnection.Open();
-            cmd.ExecuteNonQuery();
-            DatabaseManager.DbConnection.Close();
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                DatabaseManager.DbConnection.Close();
+            }
         }
 
         /// <summary>

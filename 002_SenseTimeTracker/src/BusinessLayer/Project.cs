@@ -52,21 +52,28 @@ namespace SenseTimeTracker.BusinessLayer
                 // that case, so callers holding it open keep it open.
                 bool wasClosed = (Misc.DatabaseManager.DbConnection.State != System.Data.ConnectionState.Open);
                 if (wasClosed) Misc.DatabaseManager.DbConnection.Open();
-                SqlCeDataReader reader = command.ExecuteReader();
-
-                while (reader.Read())
+                try
                 {
-                    projects.Add(new Project()
-                    {
-                        Id = (Guid)reader[IdColumnName],
-                        ClientId = (Guid)reader[ClientIdColumnName],
-                        Name = reader[nameColumnName].ToString(),
-                        Number = reader[numberColumnName].ToString(),
-                        Type = reader[typeColumnName].ToString()
-                    });
-                }
+                    SqlCeDataReader reader = command.ExecuteReader();
 
-                if (wasClosed) Misc.DatabaseManager.DbConnection.Close();
+                    while (reader.Read())
+                    {
+                        projects.Add(new Project()
+                        {
+                            Id = (Guid)reader[IdColumnName],
+                            ClientId = (Guid)reader[ClientIdColumnName],
+                            Name = reader[nameColumnName].ToString(),
+                            Number = reader[numberColumnName].ToString(),
+                            Type = reader[typeColumnName].ToString()
+                        });
+                    }
+
+                    reader.Dispose();
+                }
+                finally
+                {
+                    if (wasClosed) Misc.DatabaseManager.DbConnection.Close();
+                }
 
                 return projects;
             }
@@ -113,9 +120,15 @@ namespace SenseTimeTracker.BusinessLayer
             command.Parameters.Add("@projectNumber", number);
 
             Misc.DatabaseManager.DbConnection.Open();
-            command.ExecuteScalar();
+            try
+            {
+                command.ExecuteScalar();
 
-            Misc.DatabaseManager.DbConnection.Close();
+            }
+            finally
+            {
+                Misc.DatabaseManager.DbConnection.Close();
+            }
         }
 
         public void Update()
@@ -171,8 +184,10 @@ namespace SenseTimeTracker.BusinessLayer
                     command.ExecuteNonQuery();
                 }
             }
-
-            Misc.DatabaseManager.DbConnection.Close();
+            finally
+            {
+                Misc.DatabaseManager.DbConnection.Close();
+            }
 
             // A tasks filter that names the removed project goes back to All.
             if (Misc.Persistance.Instance.FilterForTasks.ProjectFilter == id && GetProject(id) == null)

@@ -108,27 +108,34 @@ namespace SenseTimeTracker.BusinessLayer
                 // methods always call Open, which expects a closed connection.
                 bool reopenConnection = DatabaseManager.DbConnection.State != System.Data.ConnectionState.Open;
                 if (reopenConnection) DatabaseManager.DbConnection.Open();
-                var reader = cmd.ExecuteReader();
-                while (reader.Read())
+                try
                 {
-                    Tasks.Add(new Task
-                                  {
-                                      Id = (Guid)reader[IdColumnName],
-                                      Client = (Guid)reader[clientIdColumnName],
-                                      Project = (Guid)reader[ProjectIdColumnName],
-                                      Category = (Guid)reader[CategoryIdColumnName],
-                                      Name = reader[NameColumnName].ToString(),
-                                      Number = reader[NumberColumnName].ToString(),
-                                      Type = reader[TypeColumnName].ToString(),
-                                      Description = reader[DescriptionColumnName].ToString(),
-                                      DefaultDescription = reader[DefaultDescriptionColumnName].ToString(),
-                                      Location = reader[LocationColumnName].ToString(),
-                                      Completed = (bool)reader[completedColumnName],
-                                      LockCompleted = (bool)reader[lockCompletedColumnName],
-                                      TerpExportLocation = (bool)reader[terpExportLocationColumnName],
-                                  });
+                    var reader = cmd.ExecuteReader();
+                    while (reader.Read())
+                    {
+                        Tasks.Add(new Task
+                                      {
+                                          Id = (Guid)reader[IdColumnName],
+                                          Client = (Guid)reader[clientIdColumnName],
+                                          Project = (Guid)reader[ProjectIdColumnName],
+                                          Category = (Guid)reader[CategoryIdColumnName],
+                                          Name = reader[NameColumnName].ToString(),
+                                          Number = reader[NumberColumnName].ToString(),
+                                          Type = reader[TypeColumnName].ToString(),
+                                          Description = reader[DescriptionColumnName].ToString(),
+                                          DefaultDescription = reader[DefaultDescriptionColumnName].ToString(),
+                                          Location = reader[LocationColumnName].ToString(),
+                                          Completed = (bool)reader[completedColumnName],
+                                          LockCompleted = (bool)reader[lockCompletedColumnName],
+                                          TerpExportLocation = (bool)reader[terpExportLocationColumnName],
+                                      });
+                    }
+                    reader.Dispose();
                 }
-                if (reopenConnection) DatabaseManager.DbConnection.Close() ;
+                finally
+                {
+                    if (reopenConnection) DatabaseManager.DbConnection.Close() ;
+                }
                 return Tasks;
             }
         }
@@ -144,30 +151,37 @@ namespace SenseTimeTracker.BusinessLayer
             // form is used in Insert and Update.
             cmd.Parameters.Add(IdColumnName, id);
             DatabaseManager.DbConnection.Open();
-            var reader = cmd.ExecuteReader();
-            // When no row matches the id, null is returned and the caller has to check for it.
-            if (reader.Read())
+            try
             {
-                task = new Task
-                    {
-                        Id = id,
-                        Client = new Guid(reader[clientIdColumnName].ToString()),
-                        Project = new Guid(reader[ProjectIdColumnName].ToString()),
-                        Category = new Guid(reader[CategoryIdColumnName].ToString()),
-                        Name = reader[NameColumnName].ToString(),
-                        Number = reader[NumberColumnName].ToString(),
-                        Type = reader[TypeColumnName].ToString(),
-                        Description = reader[DescriptionColumnName].ToString(),
-                        DefaultDescription = reader[DefaultDescriptionColumnName].ToString(),
-                        Location = reader[LocationColumnName].ToString(),
-                        Completed = (bool)reader[completedColumnName],
-                        LockCompleted = (bool)reader[lockCompletedColumnName],
-                        TerpExportLocation = (bool)reader[terpExportLocationColumnName],
-                        EstimatedTime = (int)reader[estimatedTimeColumnName],
-                        Color = string.IsNullOrEmpty(reader[ColorColumnName].ToString()) ? Persistance.Instance.Colors.ActiveTasks.Color : Color.FromArgb(int.Parse(reader[ColorColumnName].ToString())),
-                    };
+                var reader = cmd.ExecuteReader();
+                // When no row matches the id, null is returned and the caller has to check for it.
+                if (reader.Read())
+                {
+                    task = new Task
+                        {
+                            Id = id,
+                            Client = new Guid(reader[clientIdColumnName].ToString()),
+                            Project = new Guid(reader[ProjectIdColumnName].ToString()),
+                            Category = new Guid(reader[CategoryIdColumnName].ToString()),
+                            Name = reader[NameColumnName].ToString(),
+                            Number = reader[NumberColumnName].ToString(),
+                            Type = reader[TypeColumnName].ToString(),
+                            Description = reader[DescriptionColumnName].ToString(),
+                            DefaultDescription = reader[DefaultDescriptionColumnName].ToString(),
+                            Location = reader[LocationColumnName].ToString(),
+                            Completed = (bool)reader[completedColumnName],
+                            LockCompleted = (bool)reader[lockCompletedColumnName],
+                            TerpExportLocation = (bool)reader[terpExportLocationColumnName],
+                            EstimatedTime = (int)reader[estimatedTimeColumnName],
+                            Color = string.IsNullOrEmpty(reader[ColorColumnName].ToString()) ? Persistance.Instance.Colors.ActiveTasks.Color : Color.FromArgb(int.Parse(reader[ColorColumnName].ToString())),
+                        };
+                }
+                reader.Dispose();
             }
-            DatabaseManager.DbConnection.Close();
+            finally
+            {
+                DatabaseManager.DbConnection.Close();
+            }
             return task;
         }
 
@@ -193,14 +207,19 @@ namespace SenseTimeTracker.BusinessLayer
             cmd.Parameters.Add(completedColumnName, completed);
             cmd.Parameters.Add(lockCompletedColumnName, lockCompleted);
             cmd.Parameters.Add(CategoryIdColumnName, categoryId);
-            // Color.Empty.ToArgb() is 0, so a task whose colour was never set is stored as 0, not
-            // as NULL. On reload that reads back as a transparent colour and does not use the
+            // A task whose colour was never set is stored as NULL, so on reload it takes the
             // settings fallback.
-            cmd.Parameters.Add(ColorColumnName, color.ToArgb());
+            cmd.Parameters.Add(ColorColumnName, color.IsEmpty ? (object)DBNull.Value : color.ToArgb());
 
             DatabaseManager.DbConnection.Open();
-            cmd.ExecuteNonQuery();
-            DatabaseManager.DbConnection.Close();
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                DatabaseManager.DbConnection.Close();
+            }
         }
 
         /// <summary>
@@ -225,11 +244,17 @@ namespace SenseTimeTracker.BusinessLayer
             cmd.Parameters.Add("@taskCompleted", completed);
             cmd.Parameters.Add("@taskCategoryId", categoryId);
             cmd.Parameters.Add("@taskLockCompleted", lockCompleted);
-            cmd.Parameters.Add("@taskColor", color.ToArgb());
+            cmd.Parameters.Add("@taskColor", color.IsEmpty ? (object)DBNull.Value : color.ToArgb());
 
             DatabaseManager.DbConnection.Open();
-            cmd.ExecuteNonQuery();
-            DatabaseManager.DbConnection.Close();
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                DatabaseManager.DbConnection.Close();
+            }
         }
 
         /// <summary>
@@ -262,9 +287,12 @@ namespace SenseTimeTracker.BusinessLayer
                     cmd.ExecuteNonQuery();
                 }
             }
-            // The connection closes on the Yes path, the No path and the success path alike, but
-            // an exception from either statement inside the catch leaves it open.
-            DatabaseManager.DbConnection.Close();
+            finally
+            {
+                // The connection closes on the Yes path, the No path and the success path alike,
+                // and when a statement inside the catch throws.
+                DatabaseManager.DbConnection.Close();
+            }
         }
 
         #endregion

@@ -135,23 +135,27 @@ namespace SenseTimeTracker.BusinessLayer {
 			// The shared connection is opened and closed around each command, so it must be closed
 			// before any of these methods is called.
 			DatabaseManager.DbConnection.Open();
-			  SqlCeDataReader dataReader = selectCmd.ExecuteReader();
-			  if (dataReader.Read()) {
-				// A loaded card is marked NewCard = false so callers can choose Update over
-				// Insert.
-				timeCard = new TimeCard {
-					Id = id,
-					Client = (Guid)dataReader["clientId"],
-					Project = (Guid)dataReader["projectId"],
-					Task = (Guid)dataReader["taskId"],
-					StartDateTime = (DateTime)dataReader["timeRecordStartTime"],
-					FinalDateTime = (DateTime)dataReader["timeRecordFinalTime"],
-					Description = dataReader["description"].ToString(),
-					Details = dataReader["details"].ToString(),
-					NewCard = false
-				};
+			try {
+				  SqlCeDataReader dataReader = selectCmd.ExecuteReader();
+				  if (dataReader.Read()) {
+					// A loaded card is marked NewCard = false so callers can choose Update over
+					// Insert.
+					timeCard = new TimeCard {
+						Id = id,
+						Client = (Guid)dataReader["clientId"],
+						Project = (Guid)dataReader["projectId"],
+						Task = (Guid)dataReader["taskId"],
+						StartDateTime = (DateTime)dataReader["timeRecordStartTime"],
+						FinalDateTime = (DateTime)dataReader["timeRecordFinalTime"],
+						Description = dataReader["description"].ToString(),
+						Details = dataReader["details"].ToString(),
+						NewCard = false
+					};
+				}
+				dataReader.Dispose();
+			} finally {
+				DatabaseManager.DbConnection.Close();
 			}
-			DatabaseManager.DbConnection.Close();
 
 			return timeCard;
 		}

@@ -111,21 +111,27 @@ namespace SenseTimeTracker.BusinessLayer
                 if (isOpened)
                     DatabaseManager.DbConnection.Open();
 
-                SqlCeDataReader reader = command.ExecuteReader();
-
-                while (reader.Read())
+                try
                 {
-                    output.Add(new User()
-                    {
-                        Id = (Guid)reader[IdColumnName],
-                        Name = reader[NameColumnName].ToString(),
-                        UserName = reader[PersonNameColumnName].ToString(),
-                        EncryptedPassword = reader[PasswordColumnName].ToString()
-                    });
-                }
+                    SqlCeDataReader reader = command.ExecuteReader();
 
-                if (isOpened)
-                    DatabaseManager.DbConnection.Close();
+                    while (reader.Read())
+                    {
+                        output.Add(new User()
+                        {
+                            Id = (Guid)reader[IdColumnName],
+                            Name = reader[NameColumnName].ToString(),
+                            UserName = reader[PersonNameColumnName].ToString(),
+                            EncryptedPassword = reader[PasswordColumnName].ToString()
+                        });
+                    }
+                    reader.Dispose();
+                }
+                finally
+                {
+                    if (isOpened)
+                        DatabaseManager.DbConnection.Close();
+                }
 
                 return output;
             }
@@ -142,20 +148,27 @@ namespace SenseTimeTracker.BusinessLayer
             SqlCeCommand command = new SqlCeCommand("SELECT personUserName, personName, personPassword FROM Persons WHERE personId=@personId", DatabaseManager.DbConnection);
             command.Parameters.Add(IdColumnName, userId);
             DatabaseManager.DbConnection.Open();
-            SqlCeDataReader reader = command.ExecuteReader();
-
-            if (reader.Read())
+            try
             {
-                output = new User()
-                {
-                    Id = userId,
-                    Name = reader[NameColumnName].ToString(),
-                    UserName = reader[PersonNameColumnName].ToString(),
-                    EncryptedPassword = reader[PasswordColumnName].ToString()
-                };
-            }
+                SqlCeDataReader reader = command.ExecuteReader();
 
-            DatabaseManager.DbConnection.Close();
+                if (reader.Read())
+                {
+                    output = new User()
+                    {
+                        Id = userId,
+                        Name = reader[NameColumnName].ToString(),
+                        UserName = reader[PersonNameColumnName].ToString(),
+                        EncryptedPassword = reader[PasswordColumnName].ToString()
+                    };
+                }
+
+                reader.Dispose();
+            }
+            finally
+            {
+                DatabaseManager.DbConnection.Close();
+            }
 
             return output;
         }

@@ -77,6 +77,7 @@ namespace SenseTimeTracker.BusinessLayer
           });
 
         }
+        reader.Dispose();
         if (openClose)
           Misc.DatabaseManager.DbConnection.Close();
         return workingTimeList;

@@ -151,6 +151,7 @@ namespace SenseTimeTracker.Clients
 
                     retValue = DialogResult.OK;
                 }
+                clientEditForm.Dispose();
             }
 
             return retValue;

@@ -583,69 +583,75 @@ namespace SenseTimeTracker.Export
 
       DatabaseManager.DbConnection.Open();
 
-      SqlCeDataReader reader = GetTimeCards( dateBegin,
-        dateFinal, DatabaseManager.DbConnection );
-
-      // This stays null when the period has no records. Callers then write no file.
-      TimeTrackerXML xml = null;
-      TimeTrackerXML.Client client = null;
-      TimeTrackerXML.Project project = null;
-      TimeTrackerXML.Task task = null;
-
-      while(reader.Read())
+      try
       {
-        if(xml == null)
-        {
-          xml = new TimeTrackerXML();
-        }
+        SqlCeDataReader reader = GetTimeCards( dateBegin,
+          dateFinal, DatabaseManager.DbConnection );
 
-        // A new client, project or task node starts only when its id differs from the previous
-        // row. This relies on the query's ordering to keep each node's rows together.
-        if(client == null || client.Id != (Guid) reader["clientId"])
-        {
-          client = new TimeTrackerXML.Client();
-          client.Id = (Guid) reader["clientId"];
-          client.Name = reader["clientName"].ToString();
-          client.Type = reader["clientType"].ToString();
-          xml.Clients.Add( client );
-        }
+        // This stays null when the period has no records. Callers then write no file.
+        TimeTrackerXML xml = null;
+        TimeTrackerXML.Client client = null;
+        TimeTrackerXML.Project project = null;
+        TimeTrackerXML.Task task = null;
 
-        if(project == null || project.Id != (Guid) reader["projectId"])
+        while(reader.Read())
         {
-          project = new TimeTrackerXML.Project();
-          project.Id = (Guid) reader["projectId"];
-          project.Name = reader["projectName"].ToString();
-          project.Number = reader["projectNumber"].ToString();
-          project.Type = reader["projectType"].ToString();
-          client.Projects.Add( project );
-        }
-
-        if(task == null || task.Id != (Guid) reader["taskId"])
-        {
-          task = new TimeTrackerXML.Task();
-          task.Id = (Guid) reader["taskId"];
-          task.Name = reader["taskName"].ToString();
-          task.Number = reader["taskNumber"].ToString();
-          task.Type = reader["taskType"].ToString();
-          task.Location = reader["taskLocation"].ToString();
-          task.Description = reader["taskDescription"].ToString();
-          // Casting taskEstimate to int throws if the column holds DBNull.
-          task.Estimate = (int) reader["taskEstimate"];
-          project.Tasks.Add( task );
-        }
-
-        task.TimeCards.Add( new TimeTrackerXML.TimeCard()
+          if(xml == null)
           {
-            Description = reader["description"].ToString(),
-            Details = reader["details"].ToString(),
-            StartTime = (DateTime) reader["timeRecordStartTime"],
-            FinalTime = (DateTime) reader["timeRecordFinalTime"]
+            xml = new TimeTrackerXML();
           }
-          );
-      }
 
-      DatabaseManager.DbConnection.Close();
-      return xml;
+          // A new client, project or task node starts only when its id differs from the previous
+          // row. This relies on the query's ordering to keep each node's rows together.
+          if(client == null || client.Id != (Guid) reader["clientId"])
+          {
+            client = new TimeTrackerXML.Client();
+            client.Id = (Guid) reader["clientId"];
+            client.Name = reader["clientName"].ToString();
+            client.Type = reader["clientType"].ToString();
+            xml.Clients.Add( client );
+          }
+
+          if(project == null || project.Id != (Guid) reader["projectId"])
+          {
+            project = new TimeTrackerXML.Project();
+            project.Id = (Guid) reader["projectId"];
+            project.Name = reader["projectName"].ToString();
+            project.Number = reader["projectNumber"].ToString();
+            project.Type = reader["projectType"].ToString();
+            client.Projects.Add( project );
+          }
+
+          if(task == null || task.Id != (Guid) reader["taskId"])
+          {
+            task = new TimeTrackerXML.Task();
+            task.Id = (Guid) reader["taskId"];
+            task.Name = reader["taskName"].ToString();
+            task.Number = reader["taskNumber"].ToString();
+            task.Type = reader["taskType"].ToString();
+            task.Location = reader["taskLocation"].ToString();
+            task.Description = reader["taskDescription"].ToString();
+            // Casting taskEstimate to int throws if the column holds DBNull.
+            task.Estimate = (int) reader["taskEstimate"];
+            project.Tasks.Add( task );
+          }
+
+          task.TimeCards.Add( new TimeTrackerXML.TimeCard()
+            {
+              Description = reader["description"].ToString(),
+              Details = reader["details"].ToString(),
+              StartTime = (DateTime) reader["timeRecordStartTime"],
+              FinalTime = (DateTime) reader["timeRecordFinalTime"]
+            }
+            );
+        }
+
+        return xml;
+      }
+      finally
+      {
+        DatabaseManager.DbConnection.Close();
+      }
     }
 
     public void ExportToCSV(DateTime date, ExportPeriod exportPeriod)

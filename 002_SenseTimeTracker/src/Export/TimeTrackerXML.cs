@@ -27,8 +27,14 @@ namespace SenseTimeTracker.Export
 			// StreamWriter replaces any existing file at this path.
 			System.IO.TextWriter writer = new System.IO.StreamWriter(fileName);
 			
-			serializer.Serialize(writer, this);
-			writer.Close();
+			try
+			{
+				serializer.Serialize(writer, this);
+			}
+			finally
+			{
+				writer.Close();
+			}
 		}
 		
 		public class Client

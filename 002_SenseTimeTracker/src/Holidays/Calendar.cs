@@ -454,6 +454,7 @@ namespace SenseTimeTracker.Holidays
                         holidays[holidayDate] = (int)reader["utilisation"];
                     }
                 }
+                reader.Dispose();
 
                 if (connectionWasClosed)
                     DatabaseManager.DbConnection.Close();
@@ -465,8 +466,9 @@ namespace SenseTimeTracker.Holidays
         /// <summary>
         /// Builds a new array on every call, so callers may change the entries freely. Entries with
         /// Utilisation 0 are listed as days but leave working hours unchanged. The 50.0 entries
-        /// halve the day. Advent and the other December weekday entries count weeks back from the
-        /// first matching weekday on or after 24 December.
+        /// halve the day. Advent and the Sunday of the dead count weeks back from the fourth Advent,
+        /// the first Sunday on or after 18 December; the day of repentance is the first Wednesday
+        /// on or after 16 November.
         /// </summary>
         public static Holiday[] DefaultHolidays
         {
@@ -493,12 +495,12 @@ namespace SenseTimeTracker.Holidays
                 new Holiday{Name=Properties.Resources.HolidayGermanUnificationDay,Day=3,Month=10,Type=Holiday.HolidayType.FixedDate,Utilisation=100.0,Region=(int)Holiday.Regions.All},
                 new Holiday{Name=Properties.Resources.HolidayReformationDay,Day=31,Month=10,Type=Holiday.HolidayType.FixedDate,Utilisation=100.0,Region=(int)(Holiday.Regions.Brandenburg | Holiday.Regions.Mecklenburg | Holiday.Regions.Sachsen | Holiday.Regions.SachsenAnhalt | Holiday.Regions.Thueringen)},
                 new Holiday{Name=Properties.Resources.HolidayAllSaintsDay,Day=1,Month=11,Type=Holiday.HolidayType.FixedDate,Utilisation=100.0,Region=(int)(Holiday.Regions.BadenWürtemberg | Holiday.Regions.Bayern | Holiday.Regions.NordrheinWestfalen | Holiday.Regions.RheinlandPfalz | Holiday.Regions.Saarland)},
-                new Holiday {Name=Properties.Resources.HolidayPenanceDay,Type=Holiday.HolidayType.DateRelated,Day=24,Month=12,DayOfWeek=DayOfWeek.Wednesday,Count=-6,Utilisation=0,Region=(int)Holiday.Regions.Sachsen },
-                new Holiday {Name=Properties.Resources.HolidaySundayCommemorationOfDead,Type=Holiday.HolidayType.DateRelated,Day=24,Month=12,DayOfWeek=DayOfWeek.Sunday,Count=-5,Utilisation=0,Region=(int)Holiday.Regions.All},
-                new Holiday {Name=Properties.Resources.HolidayAdventFirst,Type=Holiday.HolidayType.DateRelated,Day=24,Month=12,DayOfWeek=DayOfWeek.Sunday,Count=-4,Utilisation=0,Region=(int)Holiday.Regions.All },
-                new Holiday {Name=Properties.Resources.HolidayAdventSecond,Type=Holiday.HolidayType.DateRelated,Day=24,Month=12,DayOfWeek=DayOfWeek.Sunday,Count=-3,Utilisation=0,Region=(int)Holiday.Regions.All},
-                new Holiday {Name=Properties.Resources.HolidayAdventThird,Type=Holiday.HolidayType.DateRelated,Day=24,Month=12,DayOfWeek=DayOfWeek.Sunday,Count=-2,Utilisation=0,Region=(int)Holiday.Regions.All},
-                new Holiday {Name=Properties.Resources.HolidayAdventFourth,Type=Holiday.HolidayType.DateRelated,Day=24,Month=12,DayOfWeek=DayOfWeek.Sunday,Count=-1,Utilisation=0,Region=(int)Holiday.Regions.All},
+                new Holiday {Name=Properties.Resources.HolidayPenanceDay,Type=Holiday.HolidayType.DateRelated,Day=16,Month=11,DayOfWeek=DayOfWeek.Wednesday,Count=0,Utilisation=0,Region=(int)Holiday.Regions.Sachsen },
+                new Holiday {Name=Properties.Resources.HolidaySundayCommemorationOfDead,Type=Holiday.HolidayType.DateRelated,Day=18,Month=12,DayOfWeek=DayOfWeek.Sunday,Count=-4,Utilisation=0,Region=(int)Holiday.Regions.All},
+                new Holiday {Name=Properties.Resources.HolidayAdventFirst,Type=Holiday.HolidayType.DateRelated,Day=18,Month=12,DayOfWeek=DayOfWeek.Sunday,Count=-3,Utilisation=0,Region=(int)Holiday.Regions.All },
+                new Holiday {Name=Properties.Resources.HolidayAdventSecond,Type=Holiday.HolidayType.DateRelated,Day=18,Month=12,DayOfWeek=DayOfWeek.Sunday,Count=-2,Utilisation=0,Region=(int)Holiday.Regions.All},
+                new Holiday {Name=Properties.Resources.HolidayAdventThird,Type=Holiday.HolidayType.DateRelated,Day=18,Month=12,DayOfWeek=DayOfWeek.Sunday,Count=-1,Utilisation=0,Region=(int)Holiday.Regions.All},
+                new Holiday {Name=Properties.Resources.HolidayAdventFourth,Type=Holiday.HolidayType.DateRelated,Day=18,Month=12,DayOfWeek=DayOfWeek.Sunday,Count=0,Utilisation=0,Region=(int)Holiday.Regions.All},
                 new Holiday{Name=Properties.Resources.HolidayChristmasEve,Day=24,Month=12,Type=Holiday.HolidayType.FixedDate,Utilisation=50.0,Region=(int)Holiday.Regions.All},
                 new Holiday{Name=Properties.Resources.HolidayChritsmasDay,Day=25,Month=12,Type=Holiday.HolidayType.FixedDate,Utilisation=100.0,Region=(int)Holiday.Regions.All},
                 new Holiday{Name=Properties.Resources.HolidayBoxingDay,Day=26,Month=12,Type=Holiday.HolidayType.FixedDate,Utilisation=100.0,Region=(int)Holiday.Regions.All},

@@ -30,6 +30,16 @@ namespace SenseTimeTracker.Main
             icon = new Icon(assembly.GetManifestResourceStream("SenseTimeTracker.Resources.TimeTrackerIcon.ico"), 128, 128);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                logo.Dispose();
+                icon.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         /// <summary>
         /// Any tap on the form closes it.
         /// </summary>

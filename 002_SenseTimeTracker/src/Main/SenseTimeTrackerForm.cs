@@ -293,6 +293,7 @@ namespace SenseTimeTracker.Main
                             // on cancel the slider goes back to the users panel.
                             Persistance.Instance.UserId = uItem.UserId;
                         }
+                        frm.Dispose();
                     }
 
                 }
@@ -468,8 +469,9 @@ namespace SenseTimeTracker.Main
             if (panel.Menu != null)
             {
                 menuItemMenu = panel.Menu;
-                // Popup is subscribed on every activation, so returning to a panel adds one more
-                // handler to the same menu each time.
+                // Popup is subscribed on every activation, so the handler that an earlier
+                // activation added to the same menu is taken off first.
+                menuItemMenu.Popup -= new EventHandler(menuItemMenu_Popup);
                 menuItemMenu.Popup += new EventHandler(menuItemMenu_Popup);
                 this.Menu.MenuItems.Add(menuItemMenu);
             }
@@ -478,6 +480,7 @@ namespace SenseTimeTracker.Main
                 // A panel without a context menu keeps the previous panel's context menu on the
                 // list.
                 senseListControl.ContextMenu = panel.ContextMenu;
+                senseListControl.ContextMenu.Popup -= new EventHandler(menuItemMenu_Popup);
                 senseListControl.ContextMenu.Popup += new EventHandler(menuItemMenu_Popup);
             }
         }
@@ -492,6 +495,7 @@ namespace SenseTimeTracker.Main
             {
                 SenseTimeTracker.Export.ExportForm frm = new SenseTimeTracker.Export.ExportForm();
                 frm.ShowDialog();
+                frm.Dispose();
             }
 
         }

@@ -65,10 +65,11 @@ namespace SenseTimeTracker.Main
         /// </summary>
         private void ResponseCallback(IAsyncResult asynchronousResult)
         {
+            HttpWebResponse httpWebResponse = null;
             try
             {
                 HttpWebRequest httpWebRequest = (HttpWebRequest)asynchronousResult.AsyncState;
-                HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.EndGetResponse(asynchronousResult);
+                httpWebResponse = (HttpWebResponse)httpWebRequest.EndGetResponse(asynchronousResult);
                 Stream streamResponse = httpWebResponse.GetResponseStream();
                 StreamReader streamRead = new StreamReader(streamResponse);
                 
@@ -111,6 +112,12 @@ namespace SenseTimeTracker.Main
             catch
             {
                 newVersionText = Resources.CheckingNewVersionError;
+            }
+            finally
+            {
+                // Closing the response also closes its stream, when a step above threw.
+                if (httpWebResponse != null)
+                    httpWebResponse.Close();
             }
 
             // Invoke blocks this worker thread until the UI thread has run Invalidate. A form that

@@ -322,10 +322,17 @@ namespace SenseTimeTracker.Misc
                         System.Data.SqlServerCe.SqlCeCommand selectCommand = new System.Data.SqlServerCe.SqlCeCommand("SELECT personId FROM Persons WHERE personId = @personId", DatabaseManager.DbConnection);
                         selectCommand.Parameters.Add("@personId", userId);
                         // The connection is opened and closed around this one query; it must be
-                        // closed when the getter is entered, and an exception here leaves it open.
+                        // closed when the getter is entered, and is closed again on an exception.
                         DatabaseManager.DbConnection.Open();
-                        object userIdFromDatabaseObj = selectCommand.ExecuteScalar();
-                        DatabaseManager.DbConnection.Close();
+                        object userIdFromDatabaseObj;
+                        try
+                        {
+                            userIdFromDatabaseObj = selectCommand.ExecuteScalar();
+                        }
+                        finally
+                        {
+                            DatabaseManager.DbConnection.Close();
+                        }
                         // Any non-Guid result, including null for no row, clears the current user.
                         userId = (userIdFromDatabaseObj is Guid) ? (Guid)userIdFromDatabaseObj : Guid.Empty;
 
@@ -348,9 +355,14 @@ namespace SenseTimeTracker.Misc
             {
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(Persistance));
                 TextWriter textWriter = new StreamWriter(applicationPath + configFile);
-                xmlSerializer.Serialize(textWriter, this);
-                // Not in a finally, so a failed write leaves the writer open.
-                textWriter.Close();
+                try
+                {
+                    xmlSerializer.Serialize(textWriter, this);
+                }
+                finally
+                {
+                    textWriter.Close();
+                }
             }
         }
 

@@ -298,7 +298,10 @@ namespace SenseTimeTracker.TimeCards
 
             this.taskStartDateTimeItem.DateTime = this.timeCard.StartDateTime;
             this.taskFinalDateTimeItem.DateTime = this.timeCard.FinalDateTime;
+            // The stored description is no edit of the user's, so it keeps NewCard as it is.
+            this.auteDescription = true;
             this.taskDescriptionItem.Text = this.timeCard.Description;
+            this.auteDescription = false;
             this.taskDetailsItem.Text = this.timeCard.Details;
 
             this.senseListCtrl.AddItem(new SensePanelDividerItem(string.Empty, "Time record data"));

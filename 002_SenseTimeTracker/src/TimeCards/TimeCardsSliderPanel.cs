@@ -314,8 +314,9 @@ namespace SenseTimeTracker.TimeCards
                                                   "(SELECT TimeRecords.taskId ", fromClause,
                                                   ") ",
                                                   "ORDER BY timeRecordStartTime");
-            // Only called after the first reader has been drained by the loop above; the same
-            // connection stays open for both readers.
+            // Only called after the first reader has been drained by the loop above and closed;
+            // the same connection stays open for both readers.
+            dataReader.Dispose();
             dataReader = myCommand.ExecuteReader();
 
             var enumTimeRecords = from timeRecord in timeRecords

@@ -149,9 +149,9 @@ namespace TimeTracker.Controls.ColorPickerForm.Base
             }
             else
             {
-                // 512 is twice the 256 levels, giving the upper branch of the HSL saturation
+                // 510 is twice the top level 255, giving the upper branch of the HSL saturation
                 // formula.
-                s = (maxRGB - minRGB) * 255 / (512 - (maxRGB + minRGB));
+                s = (maxRGB - minRGB) * 255 / (510 - (maxRGB + minRGB));
             }
             //返回
             return new HSL(h, s, l);
