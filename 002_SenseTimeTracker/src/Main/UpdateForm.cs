@@ -105,9 +105,6 @@ namespace SenseTimeTracker.Main
                 {
                     newVersionText = Resources.CheckingNewVersionUpToDate;
                 }
-
-                streamResponse.Close();
-                httpWebResponse.Close();
             }
             catch
             {
@@ -115,7 +112,7 @@ namespace SenseTimeTracker.Main
             }
             finally
             {
-                // Closing the response also closes its stream, when a step above threw.
+                // Closing the response also closes its stream, on every path.
                 if (httpWebResponse != null)
                     httpWebResponse.Close();
             }
