@@ -4,8 +4,8 @@
 # release page server on loopback as the program's HTTP proxy.
 set -e
 cd "$(dirname "$0")"
-dotnet build 002_SenseTimeTracker/SenseTimeTracker.csproj -nologo -v quiet
-out="$PWD/002_SenseTimeTracker/bin/Debug/net48"
+dotnet build SenseTimeTracker/SenseTimeTracker.csproj -nologo -v quiet
+out="$PWD/SenseTimeTracker/bin/Debug/net48"
 port="${RELEASE_PORT:-8765}"
 python3 stubs/releases/release_server.py "$port" &
 server=$!
