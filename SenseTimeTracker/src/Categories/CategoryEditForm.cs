@@ -6,6 +6,7 @@ using StedySoft.SenseSDK;
 using StedySoft.SenseSDK.DrawingCE.SenseAPIs;
 using SenseTimeTracker.Properties;
 using SenseTimeTracker.BusinessLayer;
+using SenseTimeTracker.Misc;
 using System.Drawing;
 using SenseTimeTracker.CommonSenseControls;
 
@@ -42,7 +43,7 @@ namespace SenseTimeTracker.Categories
             categoryNameItem.LabelText = string.Format("{0}:", Resources.NameLabel);
             categoryNameItem.Text = string.Empty;
             // Limits the name to 30 characters in the text box.
-            categoryNameItem.MaxLength = 30;
+            categoryNameItem.MaxLength = DatabaseManager.MaxCategoryNameLength;
             categoryNameItem.ShowSeparator = true;
 
             this.senseListCtrl.AddItem(categoryNameItem);

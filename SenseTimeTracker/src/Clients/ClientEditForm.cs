@@ -38,7 +38,7 @@ namespace SenseTimeTracker.Clients
 			clientNameItem.LabelText = string.Format(@"{0}:", SenseTimeTracker.Properties.Resources.NameLabel);
 			clientNameItem.Text = string.Empty;
 			// Input is limited to 30 characters for both name and type.
-			clientNameItem.MaxLength = 30;
+			clientNameItem.MaxLength = SenseTimeTracker.Misc.DatabaseManager.MaxClientNameLength;
 			clientNameItem.ShowSeparator = true;
 			senseListCtrl.AddItem(clientNameItem);
 			
@@ -46,7 +46,7 @@ namespace SenseTimeTracker.Clients
 			clientTypeItem = new SensePanelTextboxItem();
 			clientTypeItem.LabelText = string.Format(@"{0}:", SenseTimeTracker.Properties.Resources.TypeLabel);
 			clientTypeItem.Text = string.Empty;
-			clientTypeItem.MaxLength = 30;
+			clientTypeItem.MaxLength = SenseTimeTracker.Misc.DatabaseManager.MaxClientTypeLength;
 			clientTypeItem.ShowSeparator = true;
 			senseListCtrl.AddItem(clientTypeItem);
 			

@@ -51,7 +51,7 @@ namespace SenseTimeTracker.Holidays {
 				holidayNameItem.LabelText = string.Format("{0}:", Resources.NameLabel);
 				holidayNameItem.Text = string.Empty;
 				// Holiday names are limited to 30 characters.
-				holidayNameItem.MaxLength = 30;
+				holidayNameItem.MaxLength = DatabaseManager.MaxHolidayNameLength;
 				holidayNameItem.ShowSeparator  = true;
 				holidayNameItem.TextChanged += holidayNameItem_TextChanged;
 			}

@@ -12,7 +12,7 @@ namespace SenseTimeTracker.Misc
   {
     public const string DatabaseName = "TimeTracker.sdf";
 
-    public const int MaxPersontNameLength = 50;
+    public const int MaxPersonNameLength = 50;
 
     public const int MaxUserNameLength = 50;
     public const int MaxUserPasswordLength = 60;
@@ -101,7 +101,7 @@ namespace SenseTimeTracker.Misc
 
         new SqlCeCommand("CREATE TABLE Clients (clientId uniqueidentifier PRIMARY KEY, clientName nvarchar(" + MaxClientNameLength + "), clientType nvarchar(" + MaxClientTypeLength + "))", databaseConnection).ExecuteNonQuery();
         new SqlCeCommand("CREATE TABLE Projects (projectId uniqueidentifier PRIMARY KEY, clientId uniqueidentifier REFERENCES Clients(clientId), projectName nvarchar(" + MaxProjectNameLength + "), projectNumber nvarchar(" + MaxProjectNumberLength + "), projectType nvarchar(" + MaxProjectTypeLength + "))", databaseConnection).ExecuteNonQuery();
-        new SqlCeCommand("CREATE TABLE Persons (personId uniqueidentifier PRIMARY KEY, personName nvarchar(" + MaxPersontNameLength + "), personUserName nvarchar(" + MaxUserNameLength + "), personPassword nvarchar(" + MaxUserPasswordLength + "))", databaseConnection).ExecuteNonQuery();
+        new SqlCeCommand("CREATE TABLE Persons (personId uniqueidentifier PRIMARY KEY, personName nvarchar(" + MaxPersonNameLength + "), personUserName nvarchar(" + MaxUserNameLength + "), personPassword nvarchar(" + MaxUserPasswordLength + "))", databaseConnection).ExecuteNonQuery();
         new SqlCeCommand("CREATE TABLE Tasks (taskId uniqueidentifier PRIMARY KEY, taskName nvarchar(" + MaxTaskNameLength + "), taskNumber nvarchar(" + MaxTaskNumberLength + "), taskType nvarchar(" + MaxTaskTypeLength + "), taskEstimate int, taskDescription ntext, taskCompleted bit, projectId uniqueidentifier REFERENCES Projects(projectId), personId uniqueidentifier REFERENCES Persons(personId))", databaseConnection).ExecuteNonQuery();
         new SqlCeCommand("CREATE TABLE TimeRecords (timeRecordId uniqueidentifier PRIMARY KEY, taskId uniqueidentifier REFERENCES Tasks(taskId), personId uniqueidentifier REFERENCES Persons(personId), description nvarchar(" + MaxTimeCardDescriptionLength + "), details ntext, timeRecordStartTime datetime, timeRecordFinalTime datetime)", databaseConnection).ExecuteNonQuery();
         new SqlCeCommand("CREATE TABLE Version (major int, minor int, build int)", databaseConnection).ExecuteNonQuery();

@@ -44,21 +44,21 @@ namespace SenseTimeTracker.Reports
             projectNameItem.Text = string.Empty;
             // Limits on name (30), type (15) and number (10) characters apply only to typing in
             // this form.
-            projectNameItem.MaxLength = 30;
+            projectNameItem.MaxLength = DatabaseManager.MaxProjectNameLength;
             projectNameItem.ShowSeparator = true;
             senseListCtrl.AddItem(projectNameItem);
             //project type
             projectTypeItem = new SensePanelTextboxItem();
             projectTypeItem.LabelText = string.Format("{0}:", Resources.TypeLabel);
             projectTypeItem.Text = string.Empty;
-            projectTypeItem.MaxLength = 15;
+            projectTypeItem.MaxLength = DatabaseManager.MaxProjectTypeLength;
             projectTypeItem.ShowSeparator = true;
             senseListCtrl.AddItem(projectTypeItem);
             //project number
             projectNumberItem = new SensePanelTextboxItem();
             projectNumberItem.LabelText = string.Format("{0}:", Resources.NumberLabel);
             projectNumberItem.Text = string.Empty;
-            projectNumberItem.MaxLength = 10;
+            projectNumberItem.MaxLength = DatabaseManager.MaxProjectNumberLength;
             projectNumberItem.ShowSeparator = true;
             senseListCtrl.AddItem(projectNumberItem);
             

@@ -91,17 +91,17 @@ namespace SenseTimeTracker.Tasks
             taskNameItem.LabelText = string.Format("{0}:", Resources.NameLabel);
             // Maximum lengths here limit user input only; values loaded from the task are not
             // shortened.
-            taskNameItem.MaxLength = 30;
+            taskNameItem.MaxLength = DatabaseManager.MaxTaskNameLength;
             taskNameItem.ShowSeparator = true;
 
             taskNumberItem = new SensePanelTextboxItem();
             taskNumberItem.LabelText = string.Format("{0}:", Resources.NumberLabel);
-            taskNumberItem.MaxLength = 10;
+            taskNumberItem.MaxLength = DatabaseManager.MaxTaskNumberLength;
             taskNumberItem.ShowSeparator = true;
 
             taskTypeItem = new SensePanelTextboxItem();
             taskTypeItem.LabelText = string.Format("{0}:", Resources.TypeLabel);
-            taskTypeItem.MaxLength = 30;
+            taskTypeItem.MaxLength = DatabaseManager.MaxTaskTypeLength;
             taskTypeItem.ShowSeparator = true;            
 
             taskCategoryItem = new SensePanelComboItem();
@@ -120,7 +120,7 @@ namespace SenseTimeTracker.Tasks
 
             taskLocationItem = new SensePanelTextboxItem();
             taskLocationItem.LabelText = string.Format("{0}:", Resources.LocationLabel);
-            taskLocationItem.MaxLength = 50;
+            taskLocationItem.MaxLength = DatabaseManager.MaxTaskLocationLength;
             taskLocationItem.ShowSeparator = true;            
 
             taskCompletedItem = new SensePanelCheckboxItem();
@@ -145,14 +145,14 @@ namespace SenseTimeTracker.Tasks
             taskDefaultDescriptionItem = new SensePanelTextboxItem();
             taskDefaultDescriptionItem.LabelText = string.Format("{0}:", Resources.DefaultDescriptionLabel);
             taskDefaultDescriptionItem.Text = string.Empty;
-            taskDefaultDescriptionItem.MaxLength = 50;
+            taskDefaultDescriptionItem.MaxLength = DatabaseManager.MaxTaskDefaultDescriptionLength;
             taskDefaultDescriptionItem.ShowSeparator = true;
 
             taskDescriptionItem = new SensePanelTextboxItem();
             taskDescriptionItem.LabelText = string.Format("{0}:", Resources.DescriptionLabel);
             taskDescriptionItem.Multiline = true;
             taskDescriptionItem.Height = 200;
-            taskDescriptionItem.MaxLength = 500;
+            taskDescriptionItem.MaxLength = DatabaseManager.MaxTaskDescriptionLength;
             taskDescriptionItem.Text = string.Empty;
             taskDescriptionItem.ShowSeparator = true;
 

@@ -67,7 +67,7 @@ namespace SenseTimeTracker.TimeCards
             this.taskDescriptionItem.LabelText = string.Format("{0}:", Resources.DescriptionLabel);
             this.taskDescriptionItem.Text = string.Empty;
             // The description is limited to 50 characters and the details to 500.
-            this.taskDescriptionItem.MaxLength = 50;
+            this.taskDescriptionItem.MaxLength = DatabaseManager.MaxTimeCardDescriptionLength;
             this.taskDescriptionItem.ShowSeparator = true;
             this.taskDescriptionItem.TextChanged += new EventHandler(taskDescriptionItem_TextChanged);
 
@@ -75,7 +75,7 @@ namespace SenseTimeTracker.TimeCards
             this.taskDetailsItem.LabelText = string.Format("{0}:", Resources.DetailsLabel);
             this.taskDetailsItem.Multiline = true;
             this.taskDetailsItem.Height = 200;
-            this.taskDetailsItem.MaxLength = 500;
+            this.taskDetailsItem.MaxLength = DatabaseManager.MaxTimeCardDetailsLength;
             this.taskDetailsItem.Text = string.Empty;
             this.taskDetailsItem.ShowSeparator = true;
         }

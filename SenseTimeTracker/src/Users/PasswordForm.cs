@@ -50,7 +50,7 @@ namespace SenseTimeTracker.Users
 			userPasswordItem.LabelText = string.Format(@"{0}:", SenseTimeTracker.Properties.Resources.PasswordLabel);
 			userPasswordItem.Text = string.Empty;
 			userPasswordItem.PasswordChar = '*';
-			userPasswordItem.MaxLength = 60;	
+			userPasswordItem.MaxLength = DatabaseManager.MaxUserPasswordLength;	
 			userPasswordItem.ShowSeparator = true;	
 			senseListCtrl.AddItem(userPasswordItem);
 			

@@ -44,7 +44,7 @@ namespace SenseTimeTracker.Users
             userNameItem = new SensePanelTextboxItem();
             userNameItem.LabelText = string.Format("{0}:", Properties.Resources.NameLabel);
             userNameItem.Text = string.Empty;
-            userNameItem.MaxLength = 50;
+            userNameItem.MaxLength = DatabaseManager.MaxPersonNameLength;
             userNameItem.ShowSeparator = true;
             senseListCtrl.AddItem(userNameItem);
 
@@ -52,7 +52,7 @@ namespace SenseTimeTracker.Users
             userPassword1Item.LabelText = string.Format("{0}:", Properties.Resources.PasswordLabel);
             userPassword1Item.Text = string.Empty;
             userPassword1Item.PasswordChar = '*';
-            userPassword1Item.MaxLength = 60;
+            userPassword1Item.MaxLength = DatabaseManager.MaxUserPasswordLength;
             userPassword1Item.ShowSeparator = true;
             userPassword1Item.TextChanged += new EventHandler(textBoxPassword_TextChanged);
             senseListCtrl.AddItem(userPassword1Item);
@@ -61,7 +61,7 @@ namespace SenseTimeTracker.Users
             userPassword2Item.LabelText = string.Format("{0}:", Properties.Resources.PasswordRepeatLabel);
             userPassword2Item.Text = string.Empty;
             userPassword2Item.PasswordChar = '*';
-            userPassword2Item.MaxLength = 60;
+            userPassword2Item.MaxLength = DatabaseManager.MaxUserPasswordLength;
             userPassword2Item.ShowSeparator = true;
             userPassword2Item.TextChanged += new EventHandler(textBoxPassword_TextChanged);
             senseListCtrl.AddItem(userPassword2Item);
