@@ -10,10 +10,9 @@ namespace SenseTimeTracker.BusinessLayer
     {
         public const string IdColumnName = "taskId";
         /// <summary>
-        /// This name begins with a lowercase letter, unlike the public names around it, but it is
-        /// still read by column name from the joined Projects table.
+        /// Read by column name from the joined Projects table.
         /// </summary>
-        public const string clientIdColumnName = "clientId";
+        public const string ClientIdColumnName = "clientId";
         public const string ProjectIdColumnName = "projectId";
         const string completedColumnName = "taskCompleted";
         const string lockCompletedColumnName = "taskLockCompleted";
@@ -99,7 +98,7 @@ namespace SenseTimeTracker.BusinessLayer
         {
             get
             {
-                List<Task> Tasks = new List<Task>();
+                List<Task> tasks = new List<Task>();
                 // This query omits estimate and colour, so tasks in this list keep EstimatedTime 0
                 // and Color.Empty. Call GetTask when those values are needed.
                 var cmd = new SqlCeCommand("SELECT taskId, Projects.clientId, Projects.projectId, taskCategoryId, taskName, taskNumber, taskType, taskDescription, taskDefaultDescription, taskLocation, taskCompleted, taskLockCompleted, taskTerpExportLocation FROM Tasks INNER JOIN Projects ON Tasks.projectId = Projects.ProjectId", DatabaseManager.DbConnection);
@@ -113,10 +112,10 @@ namespace SenseTimeTracker.BusinessLayer
                     var reader = cmd.ExecuteReader();
                     while (reader.Read())
                     {
-                        Tasks.Add(new Task
+                        tasks.Add(new Task
                                       {
                                           Id = (Guid)reader[IdColumnName],
-                                          Client = (Guid)reader[clientIdColumnName],
+                                          Client = (Guid)reader[ClientIdColumnName],
                                           Project = (Guid)reader[ProjectIdColumnName],
                                           Category = (Guid)reader[CategoryIdColumnName],
                                           Name = reader[NameColumnName].ToString(),
@@ -136,7 +135,7 @@ namespace SenseTimeTracker.BusinessLayer
                 {
                     if (reopenConnection) DatabaseManager.DbConnection.Close() ;
                 }
-                return Tasks;
+                return tasks;
             }
         }
 
@@ -160,7 +159,7 @@ namespace SenseTimeTracker.BusinessLayer
                     task = new Task
                         {
                             Id = id,
-                            Client = new Guid(reader[clientIdColumnName].ToString()),
+                            Client = new Guid(reader[ClientIdColumnName].ToString()),
                             Project = new Guid(reader[ProjectIdColumnName].ToString()),
                             Category = new Guid(reader[CategoryIdColumnName].ToString()),
                             Name = reader[NameColumnName].ToString(),

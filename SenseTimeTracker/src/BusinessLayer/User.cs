@@ -16,7 +16,7 @@ namespace SenseTimeTracker.BusinessLayer
         public const string IdColumnName = "personId";
         public const string NameColumnName = "personName";
         public const string PasswordColumnName = "personPassword";
-        public const string PersonNameColumnName = "personUserName";
+        public const string UserNameColumnName = "personUserName";
         public const string TableName = "Persons";
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace SenseTimeTracker.BusinessLayer
                         {
                             Id = (Guid)reader[IdColumnName],
                             Name = reader[NameColumnName].ToString(),
-                            UserName = reader[PersonNameColumnName].ToString(),
+                            UserName = reader[UserNameColumnName].ToString(),
                             EncryptedPassword = reader[PasswordColumnName].ToString()
                         });
                     }
@@ -158,7 +158,7 @@ namespace SenseTimeTracker.BusinessLayer
                     {
                         Id = userId,
                         Name = reader[NameColumnName].ToString(),
-                        UserName = reader[PersonNameColumnName].ToString(),
+                        UserName = reader[UserNameColumnName].ToString(),
                         EncryptedPassword = reader[PasswordColumnName].ToString()
                     };
                 }

@@ -234,7 +234,7 @@ namespace SenseTimeTracker.Clients
         }
         #endregion
 
-        #region overridden SODisplayPanelItem methods
+        #region overridden CommonSenseDisplayPanelItem methods
         public override void OnRender(Graphics g)
         {
             // Paint the control's contents

@@ -48,7 +48,7 @@ namespace SenseTimeTracker.CommonSenseControls
 
         #region Properties
 
-        public bool DisplaySeparaor
+        public bool DisplaySeparator
         {
             get { return displaySeparator; }
             set { displaySeparator = value; }

@@ -144,26 +144,26 @@ namespace SenseTimeTracker.Export
     /// </param>
     void ExportBramezo(DateTime date, ExportPeriod exportPeriod, BramezoExportHeaderType bramezoExportType)
     {
-      DateTime itu = date;
+      DateTime weekDate = date;
       switch(exportPeriod)
       {
         default:
           return;
 
         case ExportPeriod.Week:
-          ExportBramezo(itu, bramezoExportType);
+          ExportBramezo(weekDate, bramezoExportType);
           break;
 
         case ExportPeriod.Month:
-          itu = itu - TimeSpan.FromDays(date.Day - 1);
+          weekDate = weekDate - TimeSpan.FromDays(date.Day - 1);
           // Starts at day 1 of the month and steps one week at a time. Each step writes one week
           // file. The loop keeps going while the step date, or the Monday of its week, is still in
           // the month. A week that straddles either month boundary is therefore exported too. If
           // day 1 is a Thursday, the first file covers the week from the Monday before it.
-          while (itu.Month == date.Month || DateOfMonday(itu).Month == date.Month)
+          while (weekDate.Month == date.Month || DateOfMonday(weekDate).Month == date.Month)
           {
-            ExportBramezo(itu, bramezoExportType);
-            itu += TimeSpan.FromDays(7);
+            ExportBramezo(weekDate, bramezoExportType);
+            weekDate += TimeSpan.FromDays(7);
           }
           break;
       }
@@ -184,9 +184,9 @@ namespace SenseTimeTracker.Export
       TextWriter fileWriter = null;
       DateTime daysSinceStart = DateTime.MinValue;
 
-      string index = null;
-      string taskNamePrev = null;
-      string taskType = null;
+      string projectNumberPrev = null;
+      string taskNumberPrev = null;
+      string taskTypePrev = null;
       string locationName = string.Empty;
       bool firstTimeCard = true;
 
@@ -223,9 +223,9 @@ namespace SenseTimeTracker.Export
         // A new output line starts whenever project number, task number or task type changes. This
         // relies on the query's ordering. Before the new line starts, the open day cell of the
         // previous line is closed, and the line is padded to Sunday and written.
-        if(index != projectNumber ||
-          taskNamePrev != taskNumber ||
-          taskType != taskTypeCur)
+        if(projectNumberPrev != projectNumber ||
+          taskNumberPrev != taskNumber ||
+          taskTypePrev != taskTypeCur)
         {
           if(!firstTimeCard)
           {
@@ -265,9 +265,9 @@ namespace SenseTimeTracker.Export
           }
           firstTimeCard = false;
 
-          index = projectNumber;
-          taskNamePrev = taskNumber;
-          taskType = taskTypeCur;
+          projectNumberPrev = projectNumber;
+          taskNumberPrev = taskNumber;
+          taskTypePrev = taskTypeCur;
 
           line.Append( projectNumber );
           line.Append( "," );
@@ -385,7 +385,7 @@ namespace SenseTimeTracker.Export
         // The file name holds the week number with two digits and the first and last day. The last
         // day is dateFinal minus one because dateFinal is exclusive.
         return string.Format( Environment.GetFolderPath( Environment.SpecialFolder.Personal ) + Path.DirectorySeparatorChar + @"timecard - KW{0:D2} - {1} - {2}.{3}",
-          CalenderWeek( dateBegin ), dateBegin.ToString( "MMM dd, yyyy" ), dateFinal.AddDays( -1 ).ToString( "MMM dd, yyyy" ), fileExtension );
+          CalendarWeek( dateBegin ), dateBegin.ToString( "MMM dd, yyyy" ), dateFinal.AddDays( -1 ).ToString( "MMM dd, yyyy" ), fileExtension );
       }
       else
       {
@@ -503,7 +503,7 @@ namespace SenseTimeTracker.Export
       return names;
     }
 
-    private int CalenderWeek(DateTime date)
+    private int CalendarWeek(DateTime date)
     {
       // t is the Thursday of the week that starts on Monday, and the week belongs to t's year;
       // week 1 is the one that holds 4 January, counted by its Thursday too.

@@ -23,7 +23,7 @@ namespace SenseTimeTracker.Holidays {
 		private StedySoft.SenseSDK.SensePanelDateTimeItem holidayDateItem;
 		private StedySoft.SenseSDK.SensePanelComboItem holidayWeekdayItem;
 		private StedySoft.SenseSDK.SensePanelNumericItem holidayCountItem;
-		private StedySoft.SenseSDK.SensePanelNumericItem holidayUtilsationtItem;
+		private StedySoft.SenseSDK.SensePanelNumericItem holidayUtilisationItem;
 
 		#endregion 
 
@@ -102,14 +102,14 @@ namespace SenseTimeTracker.Holidays {
 				holidayCountItem.OnValueChanged += holidayCountItem_OnValueChanged;
 			}
 			
-			holidayUtilsationtItem = new StedySoft.SenseSDK.SensePanelNumericItem();
+			holidayUtilisationItem = new StedySoft.SenseSDK.SensePanelNumericItem();
 			{
-				holidayUtilsationtItem.PrimaryText = string.Format("{0}:", Resources.UtilisationLabel);
-				holidayUtilsationtItem.ShowSeparator = true;
+				holidayUtilisationItem.PrimaryText = string.Format("{0}:", Resources.UtilisationLabel);
+				holidayUtilisationItem.ShowSeparator = true;
 				// Utilisation is limited to 0 to 100.
-				holidayUtilsationtItem.Maximum = 100;
-				holidayUtilsationtItem.Minimum = 0;		
-				holidayUtilsationtItem.OnValueChanged += holidayUtilsationtItem_OnValueChanged;
+				holidayUtilisationItem.Maximum = 100;
+				holidayUtilisationItem.Minimum = 0;		
+				holidayUtilisationItem.OnValueChanged += holidayUtilisationItem_OnValueChanged;
 			}
 				
 			senseListCtrl.AddItem(holidayItem);
@@ -118,7 +118,7 @@ namespace SenseTimeTracker.Holidays {
 			senseListCtrl.AddItem(holidayDateItem);
 			senseListCtrl.AddItem(holidayWeekdayItem);
 			senseListCtrl.AddItem(holidayCountItem);
-			senseListCtrl.AddItem(holidayUtilsationtItem);
+			senseListCtrl.AddItem(holidayUtilisationItem);
 
 			senseHeaderCtrl.Text = Resources.HolidayHeader;
 
@@ -177,7 +177,7 @@ namespace SenseTimeTracker.Holidays {
 			holidayItem.PrimaryText = holidayNameItem.Text;
 		}
 
-		private void holidayUtilsationtItem_OnValueChanged(object Sender, int Value) {
+		private void holidayUtilisationItem_OnValueChanged(object Sender, int Value) {
 			holiday.Utilisation = Value;
 		}
 
@@ -211,7 +211,7 @@ namespace SenseTimeTracker.Holidays {
 			holidayWeekdayItem.SelectedValue = holiday.DayOfWeek;
 		
 			holidayCountItem.Value = holiday.Count;
-			holidayUtilsationtItem.Value = (int)holiday.Utilisation;
+			holidayUtilisationItem.Value = (int)holiday.Utilisation;
 		}
 
 		#region Windows Form Designer generated code

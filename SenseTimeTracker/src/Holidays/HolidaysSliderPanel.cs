@@ -97,15 +97,15 @@ namespace SenseTimeTracker.Holidays
 
             if (reader.Read())
             {
-                bool flag = true;
+                bool confirmed = true;
                 // Fixed (default) holidays are edited only after the user confirms.
                 if ((bool)reader["fixed"])
                 {
-                    flag = SenseMessageBox.Show(Resources.DialogModifySystemHolidayQuestion, Resources.DialogHeaderEditHoliday,
+                    confirmed = SenseMessageBox.Show(Resources.DialogModifySystemHolidayQuestion, Resources.DialogHeaderEditHoliday,
                         SenseMessageBoxButtons.YesNo) == DialogResult.Yes;
                 }
 
-                if (flag)
+                if (confirmed)
                 {
                     using (DialogHelper dialogHelper = new DialogHelper(ownedForm))
                     {
@@ -161,17 +161,17 @@ namespace SenseTimeTracker.Holidays
 
                 DatabaseManager.DbConnection.Open();
 
-                bool flag = true;
+                bool confirmed = true;
                 // Fixed holidays need a second confirmation before they are deleted.
                 if ((bool)sqlCeCommand.ExecuteScalar())
                 {
-                    flag = SenseMessageBox.Show(Resources.DialogRemoveSystemHolidayQuestion, Resources.DialogHeaderRemoveHoliday, 
+                    confirmed = SenseMessageBox.Show(Resources.DialogRemoveSystemHolidayQuestion, Resources.DialogHeaderRemoveHoliday, 
                         SenseMessageBoxButtons.YesNo) == DialogResult.Yes;
                 }
 
                 DatabaseManager.DbConnection.Close();
 
-                if(flag)
+                if(confirmed)
                 {
                     sqlCeCommand.CommandText = "DELETE FROM Holidays WHERE holidayId = @holidayId";
 

@@ -12,7 +12,7 @@ using SenseTimeTracker.Properties;
 namespace SenseTimeTracker.Main
 {
     /// <summary>
-    /// About screen: it draws the logo and the installed version, then replaces a status line once
+    /// Update screen: it draws the logo and the installed version, then replaces a status line once
     /// a background check for a newer release has finished.
     /// </summary>
     public class UpdateForm : ITranslucentForm
@@ -89,14 +89,14 @@ namespace SenseTimeTracker.Main
 
                 // Only major and minor are compared. A version string without a dot makes
                 // version[1] throw, which ends in the error text.
-                int port_major = int.Parse(version[0]);
-                int port_minor = int.Parse(version[1]);
+                int releaseMajor = int.Parse(version[0]);
+                int releaseMinor = int.Parse(version[1]);
 
                 Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
 
                 // For example, an installed 1.3 against 1.4 on the page, or 1.9 against 2.0,
                 // counts as a newer release.
-                if (currentVersion.Major < port_major || (currentVersion.Major == port_major && currentVersion.Minor < port_minor))
+                if (currentVersion.Major < releaseMajor || (currentVersion.Major == releaseMajor && currentVersion.Minor < releaseMinor))
                 {
 
                     newVersionText = String.Format("{0}\r{1}: {2}", Resources.CheckingNewVersionAvailable, Resources.AssemblyVersion, readStream);

@@ -31,7 +31,7 @@ namespace SenseTimeTracker.Misc
         /// Set once the stored user id has been checked against the database, so the lookup runs at
         /// most once per instance.
         /// </summary>
-        bool userIdProoved;
+        bool userIdProved;
 
         Colors colors = new Colors();
         Sorting clientsSorting = new Sorting();
@@ -310,7 +310,7 @@ namespace SenseTimeTracker.Misc
             get
             {
                 //check if user is still in db
-                if (!userIdProoved)
+                if (!userIdProved)
                 {
                     if (userId != Guid.Empty)
                     {
@@ -336,7 +336,7 @@ namespace SenseTimeTracker.Misc
                         // Any non-Guid result, including null for no row, clears the current user.
                         userId = (userIdFromDatabaseObj is Guid) ? (Guid)userIdFromDatabaseObj : Guid.Empty;
 
-                        userIdProoved = true;
+                        userIdProved = true;
                     }
                 }
 

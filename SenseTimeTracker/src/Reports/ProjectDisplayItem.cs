@@ -34,11 +34,11 @@ namespace SenseTimeTracker.Reports
         #region Overrides
         public override void OnRender(Graphics g)
         {
-            // The black brush is named font; it colours all text, while the gray brush only paints
-            // the selection background.
-            using (Brush font = new SolidBrush(Color.Black))
+            // The black brush colours all text, while the gray brush only paints the selection
+            // background.
+            using (Brush textBrush = new SolidBrush(Color.Black))
             {
-                using (Brush brush = new SolidBrush(Color.Gray))
+                using (Brush selectedBrush = new SolidBrush(Color.Gray))
                 {
                     using (Font normalFont = new System.Drawing.Font("Helvetica Neue OTS", 9, System.Drawing.FontStyle.Regular))
                     {
@@ -47,23 +47,22 @@ namespace SenseTimeTracker.Reports
                             // The selection fill is drawn first so the text appears on top of it.
                             if (selected)
                             {
-                                g.FillRectangle(brush, ClientRectangle);
+                                g.FillRectangle(selectedBrush, ClientRectangle);
                             }
 
                             // Y is the row centre minus half the text height; with Height 50 and
                             // text height 12 the name sits at Top + 12 - 6 = Top + 6.
-                            SizeF clientTextSize = g.MeasureString(project.Name, normalFont);
-                            g.DrawString(project.Name, normalFont, font, ClientRectangle.Left + 8, ClientRectangle.Top + ClientRectangle.Height / 4 - clientTextSize.Height / 2);
+                            SizeF nameTextSize = g.MeasureString(project.Name, normalFont);
+                            g.DrawString(project.Name, normalFont, textBrush, ClientRectangle.Left + 8, ClientRectangle.Top + ClientRectangle.Height / 4 - nameTextSize.Height / 2);
 
-                            SizeF projectTextSize = g.MeasureString(project.Number, smallFont);
+                            SizeF numberTextSize = g.MeasureString(project.Number, smallFont);
                             // Height * 3 / 4 uses integer division, so 50 gives 37 before
                             // subtracting half the text height.
-                            g.DrawString(project.Number, smallFont, font, ClientRectangle.Left + 8, ClientRectangle.Top + (ClientRectangle.Height * 3 / 4) - projectTextSize.Height / 2);
+                            g.DrawString(project.Number, smallFont, textBrush, ClientRectangle.Left + 8, ClientRectangle.Top + (ClientRectangle.Height * 3 / 4) - numberTextSize.Height / 2);
 
-                            SizeF total = g.MeasureString(project.Number, smallFont);
                             // Type starts at the horizontal midpoint and is centred on the
                             // number's measured height so both share one baseline.
-                            g.DrawString(project.Type, smallFont, font, ClientRectangle.Width / 2, ClientRectangle.Top + (ClientRectangle.Height * 3 / 4) - total.Height / 2);
+                            g.DrawString(project.Type, smallFont, textBrush, ClientRectangle.Width / 2, ClientRectangle.Top + (ClientRectangle.Height * 3 / 4) - numberTextSize.Height / 2);
                         }
 
                     }

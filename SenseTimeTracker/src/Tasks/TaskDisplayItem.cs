@@ -44,7 +44,7 @@ namespace SenseTimeTracker.Tasks
                 {
                     using (Font baseFont = new Font("Helvetica Neue OTS", 9, FontStyle.Regular))
                     {
-                        using (Font secondraryFont = new Font("Helvetica Neue OTS", 7, FontStyle.Regular))
+                        using (Font secondaryFont = new Font("Helvetica Neue OTS", 7, FontStyle.Regular))
                         {
                             // The selected highlight is painted before the text so the text stays
                             // on top.
@@ -63,10 +63,10 @@ namespace SenseTimeTracker.Tasks
                             // Vertically centres the name on the line at 1/4 of the height; for a
                             // 50-pixel item, that is 12.
                             g.DrawString(primaryString, baseFont, unselectedTextBrush, this.ClientRectangle.Left + 8, this.ClientRectangle.Top + (this.ClientRectangle.Height / 4) - (sf2.Height / 2));
-                            SizeF sf1 = g.MeasureString(this.task.Number, secondraryFont);
+                            SizeF sf1 = g.MeasureString(this.task.Number, secondaryFont);
                             // The number is centred at 3/4 of the height; for a 50-pixel item,
                             // that is 37.
-                            g.DrawString(this.task.Number, secondraryFont, unselectedTextBrush, this.ClientRectangle.Left + 8, this.ClientRectangle.Top + ((this.ClientRectangle.Height * 3) / 4) - (sf1.Height / 2));
+                            g.DrawString(this.task.Number, secondaryFont, unselectedTextBrush, this.ClientRectangle.Left + 8, this.ClientRectangle.Top + ((this.ClientRectangle.Height * 3) / 4) - (sf1.Height / 2));
                         }
                     }
                 }

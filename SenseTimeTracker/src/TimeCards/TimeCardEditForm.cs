@@ -27,7 +27,7 @@ namespace SenseTimeTracker.TimeCards
         private SensePanelDateTimeItem taskFinalDateTimeItem;
         private SensePanelTextboxItem taskDescriptionItem;
         private SensePanelTextboxItem taskDetailsItem;
-        private bool auteDescription;
+        private bool autoDescription;
         private System.ComponentModel.IContainer components;
 
         /// <summary>
@@ -83,11 +83,11 @@ namespace SenseTimeTracker.TimeCards
         /// <summary>
         /// Any edit the user makes clears NewCard, so later task changes no longer overwrite the
         /// description. Changes made by taskComboBoxItem_OnSelectedValueChanged are excluded by the
-        /// auteDescription flag.
+        /// autoDescription flag.
         /// </summary>
         void taskDescriptionItem_TextChanged(object sender, EventArgs e)
         {
-            if (this.auteDescription == false)
+            if (this.autoDescription == false)
             {
                 this.timeCard.NewCard = false;
             }
@@ -230,7 +230,7 @@ namespace SenseTimeTracker.TimeCards
 
         /// <summary>
         /// For a new card, every task change replaces the description with that task's default,
-        /// unless the AllTasksId entry is the one selected. auteDescription is raised around the
+        /// unless the AllTasksId entry is the one selected. autoDescription is raised around the
         /// assignment so that taskDescriptionItem_TextChanged does not count it as a user edit.
         /// </summary>
         private void taskComboBoxItem_OnSelectedValueChanged(object Sender, object Value)
@@ -240,9 +240,9 @@ namespace SenseTimeTracker.TimeCards
                 // overrides the description
                 if ((Guid)this.taskComboBoxItem.SelectedValue != DatabaseManager.AllTasksId)
                 {
-                    this.auteDescription = true;
+                    this.autoDescription = true;
                     this.taskDescriptionItem.Text = Task.GetTask((Guid)this.taskComboBoxItem.SelectedValue).DefaultDescription;
-                    this.auteDescription = false;
+                    this.autoDescription = false;
                 }
             }
         }
@@ -299,9 +299,9 @@ namespace SenseTimeTracker.TimeCards
             this.taskStartDateTimeItem.DateTime = this.timeCard.StartDateTime;
             this.taskFinalDateTimeItem.DateTime = this.timeCard.FinalDateTime;
             // The stored description is no edit of the user's, so it keeps NewCard as it is.
-            this.auteDescription = true;
+            this.autoDescription = true;
             this.taskDescriptionItem.Text = this.timeCard.Description;
-            this.auteDescription = false;
+            this.autoDescription = false;
             this.taskDetailsItem.Text = this.timeCard.Details;
 
             this.senseListCtrl.AddItem(new SensePanelDividerItem(string.Empty, "Time record data"));
