@@ -82,8 +82,7 @@ namespace SenseTimeTracker.Export
       command.Parameters.Add( "@dateBegin", dateBegin );
       command.Parameters.Add( "@dateFinal", dateFinal );
       command.Parameters.Add( "@personId", Persistance.Instance.UserId );
-      SqlCeDataReader reader = command.ExecuteReader();
-      return reader;
+      return command.ExecuteReader();
     }
 
     static void WriteTerpHeader(TextWriter writer)
@@ -560,7 +559,7 @@ namespace SenseTimeTracker.Export
         return;
       }
       // Only week exports put the week number in the file name.
-      xml.Serialize( DetermineFilename( dateBegin, dateFinal, "xml", exportPeriod == ExportPeriod.Week ? true : false ) );
+      xml.Serialize( DetermineFilename( dateBegin, dateFinal, "xml", exportPeriod == ExportPeriod.Week ) );
     }
 
     private TimeTrackerXML GetTimeCards(DateTime date, ExportPeriod exportPeriod, out DateTime dateBegin, out DateTime dateFinal)
@@ -665,7 +664,7 @@ namespace SenseTimeTracker.Export
 
       // One CSV row is written per time card, in the column order of the header line. Start and
       // final times are written in the current culture's format.
-      TextWriter writer = new StreamWriter( DetermineFilename( dateBegin, dateFinal, "csv", exportPeriod == ExportPeriod.Week ? true : false ) );
+      TextWriter writer = new StreamWriter( DetermineFilename( dateBegin, dateFinal, "csv", exportPeriod == ExportPeriod.Week ) );
 
       writer.WriteLine( "ClientName,ClientType,ProjectName,ProjectNumber,ProjectType,TaskName,TaskNumber,TaskType,TaskLocation,TaskEstimate,StartTime,FinalTime,Description,Details" );
       foreach(var client in xml.Clients)

@@ -219,7 +219,7 @@ namespace SenseTimeTracker.Main
             sortColumnComboBox.Items.Clear();
 
             // Set the enable state of the sortColumnComboBox according to the defined sort column
-            sortColumnComboBox.Enabled = (sorting.Order == SortOrder.Unsorted) ? false : true;
+            sortColumnComboBox.Enabled = sorting.Order != SortOrder.Unsorted;
 
             // Populate the available sort columns from resources
             foreach (KeyValuePair<object, string> sortColumnValue in EnumExtension.GetValues(typeof(SortColumn)))
@@ -272,13 +272,13 @@ namespace SenseTimeTracker.Main
                             // The key is boxed as object, so the default comparer compares through
                             // IComparable. Every value returned for this column must be comparable
                             // with the others, or the sort throws.
-                            collection = collection.OrderBy(filter => SortColumnValue((IColumnSortable)filter, (SortColumn)sortColumnValue.Key));
+                            collection = collection.OrderBy(filter => SortColumnValue(filter, (SortColumn)sortColumnValue.Key));
                             filterItem.SecondaryText = string.Format(Resources.SortedByAscending, sortColumnValue.Value);
                             break;
 
                         case SortOrder.Descending:
 
-                            collection = collection.OrderByDescending(filter => SortColumnValue((IColumnSortable)filter, (SortColumn)sortColumnValue.Key));
+                            collection = collection.OrderByDescending(filter => SortColumnValue(filter, (SortColumn)sortColumnValue.Key));
                             filterItem.SecondaryText = string.Format(Resources.SortedByDescending, sortColumnValue.Value);
                             break;
 
@@ -355,7 +355,7 @@ namespace SenseTimeTracker.Main
             Persistance.Instance.Serialize();
 
             // Change the enable state of the sortColumnComboBox according to the newly defined sort order
-            sortColumnComboBox.Enabled = ((SortOrder)Value == SortOrder.Unsorted) ? false : true;
+            sortColumnComboBox.Enabled = (SortOrder)Value != SortOrder.Unsorted;
 
             // Force a repaint of the list
             theSenseListControl.Invalidate();

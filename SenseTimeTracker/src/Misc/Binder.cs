@@ -12,11 +12,8 @@ namespace SenseTimeTracker.Misc
         /// The level is chosen by the first non-empty filter. A set project lists tasks, a set
         /// client lists projects, and otherwise clients are listed. Guid.Empty means "not chosen".
         /// </summary>
-        public static void BindCombobox(BindingList<SensePanelComboItem.Item> dataSource, Guid clientFilterValue, Guid projectFilterValue, bool allowAll, bool considerCompletedTasks)
+        public static void BindCombobox(BindingList<SensePanelComboItem.Item> dataSource, Guid clientId, Guid projectId, bool allowAll, bool considerCompletedTasks)
         {
-            Guid clientId = clientFilterValue;
-            Guid projectId = projectFilterValue;
-
             SqlCeCommand command;
             Guid allId;
 
@@ -66,7 +63,7 @@ namespace SenseTimeTracker.Misc
                 if (clientId != DatabaseManager.AllClientsId)
                 {
                     command.CommandText += "AND clientId = @clientId";
-                    command.Parameters.Add("@clientId", clientFilterValue);
+                    command.Parameters.Add("@clientId", clientId);
                 }
 
                 if (!allowAll)

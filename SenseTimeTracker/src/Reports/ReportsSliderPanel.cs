@@ -342,8 +342,7 @@ namespace SenseTimeTracker.Reports
 
             foreach (var item in estimation.Values)
             {
-                var h = (double)item;
-                totalTimeRequired += TimeSpan.FromHours(h);
+                totalTimeRequired += TimeSpan.FromHours(item);
             }
 
             // This also takes records that start before the month but end inside it, and counts
@@ -468,8 +467,7 @@ namespace SenseTimeTracker.Reports
 
             foreach (var item in estimation.Values)
             {
-                var h = (double)item;
-                requiredTime += TimeSpan.FromHours(h);
+                requiredTime += TimeSpan.FromHours(item);
             }
 
             var totalTime = TimeSpan.Zero;

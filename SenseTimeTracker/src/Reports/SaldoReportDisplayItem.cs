@@ -72,7 +72,7 @@ namespace SenseTimeTracker.Reports {
 			line++;
 			
 			foreach (System.Guid taskCategoryId in categoryTotals.Keys) {
-				CategoryTotalValuePair ctvp = (CategoryTotalValuePair)categoryTotals[taskCategoryId];
+				CategoryTotalValuePair ctvp = categoryTotals[taskCategoryId];
 				// The unknown category is shown with a localised label instead of its stored name.
 				DisplayInfo(g, line, categoryTotals.Count + 2, ctvp.TaskCategory.Id == DatabaseManager.UnknownTaskCategoryId ? Properties.Resources.UndefinedTaskCategory : ctvp.TaskCategory.Name, ctvp.CategoryTotal);
 				line++;

@@ -168,7 +168,7 @@ namespace SenseTimeTracker.Tasks
 
       SensePanelCheckboxItem displayFinishedTasksCheckBox = new SensePanelCheckboxItem();
       displayFinishedTasksCheckBox.PrimaryText = Resources.DisplayFinishedTasks;
-      displayFinishedTasksCheckBox.Status = (Persistance.Instance.FilterForTasks.DisplayFinishedTasks == true) ? ItemStatus.On : ItemStatus.Off;
+      displayFinishedTasksCheckBox.Status = Persistance.Instance.FilterForTasks.DisplayFinishedTasks ? ItemStatus.On : ItemStatus.Off;
       displayFinishedTasksCheckBox.OnStatusChanged += new SensePanelCheckboxItem.StatusEventHandler(displayFinishedTasksCheckBox_OnStatusChanged);
       
       BindFilter(new SenseListControl.ISenseListItem[] { clientFilterComboBox, projectFilterComboBox, displayFinishedTasksCheckBox }, Resources.TasksFilterHeader);
@@ -176,7 +176,7 @@ namespace SenseTimeTracker.Tasks
 
     void displayFinishedTasksCheckBox_OnStatusChanged(object Sender, ItemStatus Status)
     {
-      Persistance.Instance.FilterForTasks.DisplayFinishedTasks = (Status == ItemStatus.On) ? true : false;
+      Persistance.Instance.FilterForTasks.DisplayFinishedTasks = Status == ItemStatus.On;
       Persistance.Instance.Serialize();
     }
 

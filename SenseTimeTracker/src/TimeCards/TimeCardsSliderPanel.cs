@@ -223,11 +223,10 @@ namespace SenseTimeTracker.TimeCards
             fromClause += "TimeRecords.personId=@personId";
             myCommand.Parameters.Add("@personId", Persistance.Instance.UserId);
 
-            DateTime firstDate = new DateTime();
             // Steps back from today to the start of the culture's week; adding 7 before the modulo
             // keeps the difference non-negative. Example: today Wednesday (3) with Monday (1) as
             // first day gives (3 - 1 + 7) % 7 = 2, so firstDate is Monday.
-            firstDate = DateTime.Now.Date - TimeSpan.FromDays((DateTime.Now.Date.DayOfWeek - DateTimeFormatInfo.CurrentInfo.FirstDayOfWeek + 7) % 7);
+            DateTime firstDate = DateTime.Now.Date - TimeSpan.FromDays((DateTime.Now.Date.DayOfWeek - DateTimeFormatInfo.CurrentInfo.FirstDayOfWeek + 7) % 7);
             // For PeriodFilter.All no time parameters are added, which is why the time condition
             // below is appended only for other values.
             switch (Persistance.Instance.FilterForTimeCards.PeriodFilter)

@@ -38,7 +38,7 @@ namespace SenseTimeTracker.Users
             {
                 using (Brush secondaryTextBrush = new SolidBrush(Color.Gray))
                 {
-                    using (Font small = new Font("Helvetica Neue OTS", 8 + 1, FontStyle.Regular))
+                    using (Font small = new Font("Helvetica Neue OTS", 9, FontStyle.Regular))
                     {
                         if (selected)
                         {

@@ -94,7 +94,7 @@ namespace TimeTracker.Controls.ColorPickerForm.Base
 
         public static HSL ToHSL(Color color)
         {
-            return ToHSL((int)color.R, (int)color.G, (int)color.B);
+            return ToHSL(color.R, color.G, color.B);
         }
 
         /// <summary>
