@@ -498,7 +498,7 @@ namespace DaldaLix
 					DrawIcons(barHdc, 0, barBuffer.Height);
 			}
 			// Paint the top background
-			GradientFill.Fill(offscreenHdc, new Rectangle(0, 0, this.Width, 12), this.BackColor, this.BackColor, 0xFF, GradientFill.FillDirection.TopToBottom);
+			GradientFill.Fill(offscreenHdc, new Rectangle(0, 0, this.Width, topSpacing), this.BackColor, this.BackColor, 0xFF, GradientFill.FillDirection.TopToBottom);
 			// Draw only the movable portion of the slider at the correct position
 			// Due to special cases like (MaxIconBarOffset == 0), we cannot directly blit the iconBar buffer to offscreen
 			Win32Helper.BitBlt(offscreenHdc, 0, topSpacing, this.Width, this.Height - topSpacing, barHdc, (maxSliderPos == 0 ? 0 : currentSliderPos * maxIconBarOffset / maxSliderPos), 0, Win32Helper.TernaryRasterOperations.SRCCOPY);

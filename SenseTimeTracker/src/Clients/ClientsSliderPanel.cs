@@ -159,11 +159,11 @@ namespace SenseTimeTracker.Clients
 
         /// <summary>
         /// Copies the focused client before showing the editor, so the form edits the stored copy.
-        /// If the dialog is cancelled, the copy is deleted again. When doubleClient is true, each
+        /// If the dialog is cancelled, the copy is deleted again. When duplicate is true, each
         /// project is also copied, along with its tasks, under the new client. This happens only
         /// after OK, so a cancel leaves no orphaned children.
         /// </summary>
-        private void CopyAndEditClient(bool doubleClient)
+        private void CopyAndEditClient(bool duplicate)
         {
             ClientDisplayItem clientDisplayItem = senseListControl.FocusedItem as ClientDisplayItem;
 
@@ -176,7 +176,7 @@ namespace SenseTimeTracker.Clients
                 if (EditClient(newClientId) == DialogResult.OK)
                 {
                     // Insert child project/task pairs if required
-                    if (doubleClient)
+                    if (duplicate)
                     {
                         foreach (Guid projectId in DatabaseManager.ClientAllProjects(clientId))
                         {

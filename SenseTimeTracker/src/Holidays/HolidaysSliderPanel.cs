@@ -32,17 +32,17 @@ namespace SenseTimeTracker.Holidays
             menuItem.MenuItems.Add(menuItemResetHolidays);
 
             // Each public static field of Regions gets a reset submenu entry. The field name
-            // becomes the menu text, and menuItem_Click parses it back into the region.
+            // becomes the menu text, and regionMenuItem_Click parses it back into the region.
             foreach (System.Reflection.FieldInfo field in typeof(Calendar.Holiday.Regions).GetFields(
                 System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
             {
                 // Fields whose value equals ushort.MaxValue get no menu entry.
                 if ((int)field.GetValue(null) != ushort.MaxValue)
                 {
-                    MenuItem menuItem = new MenuItem();
-                    menuItem.Text = field.Name;
-                    menuItem.Click += new EventHandler(menuItem_Click);
-                    menuItemResetHolidays.MenuItems.Add(menuItem);
+                    MenuItem regionMenuItem = new MenuItem();
+                    regionMenuItem.Text = field.Name;
+                    regionMenuItem.Click += new EventHandler(regionMenuItem_Click);
+                    menuItemResetHolidays.MenuItems.Add(regionMenuItem);
                 }
             }
         }
@@ -303,7 +303,7 @@ namespace SenseTimeTracker.Holidays
             this.Bind(senseListControl);
         }
 
-        private void menuItem_Click(object sender, EventArgs e)
+        private void regionMenuItem_Click(object sender, EventArgs e)
         {
             // The parse ignores case and expects the menu text to be exactly a Regions field name.
             ResetHolidays((Calendar.Holiday.Regions)Enum.Parse(typeof(Calendar.Holiday.Regions), ((MenuItem)sender).Text, true));

@@ -66,7 +66,7 @@ namespace SenseTimeTracker.Misc
         Guid selectedNewProject = DatabaseManager.AllProjectsId;
         Guid selectedNewTask = DatabaseManager.AllTasksId;
 
-        string databaseLocation = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + Path.DirectorySeparatorChar + "SenseTimeTracker" + Path.DirectorySeparatorChar + "TimeTracker.sdf";
+        string databaseLocation = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + Path.DirectorySeparatorChar + "SenseTimeTracker" + Path.DirectorySeparatorChar + DatabaseManager.DatabaseName;
         string backupDatabaseLocation = string.Empty;
 
         TimeCardFilter filterForTimeCards = new TimeCardFilter();

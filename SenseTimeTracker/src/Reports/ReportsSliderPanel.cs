@@ -102,11 +102,11 @@ namespace SenseTimeTracker.Reports
         {
             // Every child must be a ReportTypeMenuItem, or the cast in the loop throws. Only
             // leaves get a check mark; submenu headers are skipped.
-            foreach (ReportTypeMenuItem menuItem in ((MenuItem)sender).MenuItems)
+            foreach (ReportTypeMenuItem reportTypeMenuItem in ((MenuItem)sender).MenuItems)
             {
-                if (menuItem.MenuItems.Count == 0)
+                if (reportTypeMenuItem.MenuItems.Count == 0)
                 {
-                    menuItem.Checked = menuItem.ReportType == Persistance.Instance.ReportType;
+                    reportTypeMenuItem.Checked = reportTypeMenuItem.ReportType == Persistance.Instance.ReportType;
                 }
             }
         }
