@@ -36,8 +36,8 @@ namespace SenseTimeTracker.Holidays
             foreach (System.Reflection.FieldInfo field in typeof(Calendar.Holiday.Regions).GetFields(
                 System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
             {
-                // Fields whose value equals ushort.MaxValue get no menu entry.
-                if ((int)field.GetValue(null) != ushort.MaxValue)
+                // The All field gets no menu entry.
+                if ((Calendar.Holiday.Regions)field.GetValue(null) != Calendar.Holiday.Regions.All)
                 {
                     MenuItem regionMenuItem = new MenuItem();
                     regionMenuItem.Text = field.Name;
